@@ -1,0 +1,51 @@
+namespace BrivoRio.SyncManager.Model
+{
+    using Microsoft.Synchronization;
+
+    /// <summary>
+    /// Wraps a sync direction so it shows as a readable label in UI lists and compares by value.
+    /// </summary>
+    public class SyncDirectionUI
+    {
+        public SyncDirectionUI(SyncDirectionOrder order)
+        {
+            this.Direction = order;
+        }
+
+        public SyncDirectionOrder Direction { get; set; }
+
+        public override string ToString()
+        {
+            // The labels are mapped from the framework enum values exactly as listed; anything
+            // else shows as two-way.
+            switch (this.Direction)
+            {
+                case SyncDirectionOrder.UploadAndDownload:
+                    return "Google To Outlook";
+                case SyncDirectionOrder.Download:
+                    return "Outlook to Google";
+                default:
+                    return "Two-way";
+            }
+        }
+
+        /// <summary>
+        /// Equality by direction alone lets a list select the entry matching a stored value.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            var direction = obj as SyncDirectionUI;
+            if (direction == null)
+            {
+                return false;
+            }
+
+            return this.Direction == direction.Direction;
+        }
+
+        public override int GetHashCode()
+        {
+            return this.Direction.GetHashCode();
+        }
+    }
+}
