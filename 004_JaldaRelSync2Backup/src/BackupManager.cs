@@ -4,7 +4,7 @@ using BrivoRio.SyncManager.Storage.SQLite;
 using System;
 using System.Configuration;
 using System.Threading;
-using JaldaRel.Utils.Language;
+using static JaldaRel.Utils.Language;
 using Newtonsoft.Json;
 
 namespace JaldaRel.Sync2.Backup

@@ -80,7 +80,7 @@ namespace OutlookFolderBackup
                 if (String.IsNullOrEmpty(strLang))
                     strLang = "EN";
 
-                Language.LangCodes iCurLCID = Language.LangCodes.English;
+                Language.LangCodes iCurLCID = Language.LangCodes.EN;
                 try
                 {
                     iCurLCID = (Language.LangCodes)Enum.Parse(typeof(Language.LangCodes), strLang, true);
@@ -89,7 +89,7 @@ namespace OutlookFolderBackup
                 catch
                 {
                     strLang = "EN";
-                    iCurLCID = Language.LangCodes.English;
+                    iCurLCID = Language.LangCodes.EN;
                 }
 
                 CLib4TeamInitParams strInitParam = new CLib4TeamInitParams();

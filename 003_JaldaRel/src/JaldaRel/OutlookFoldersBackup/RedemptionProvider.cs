@@ -136,7 +136,7 @@ namespace JaldaRel.OutlookFoldersBackup {
         /// Maps an item type to the folder type passed to Folders.Add. Any unlisted item type gives
         /// 0.
         /// </summary>
-        private int ItemTypeToFolderType(int ItemType) {
+        internal int ItemTypeToFolderType(int ItemType) {
             switch (ItemType) {
                 case 0:
                     return 6;
