@@ -3,8 +3,8 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using BrivoRio.SyncManager.Model;
 using BrivoRio.SyncManager.Providers.Base;
-using BrivoRio.SyncManager.Providers.Connection;
-using BrivoRio.SyncManager.Providers.Google.Contacts;
+using SyncDirection = Microsoft.Synchronization.SyncDirectionOrder;
+using SyncFolder = BrivoRio.SyncManager.Model.SyncFolder;
 using BrivoRio.SyncManager.Providers.Google.Tasks;
 using BrivoRio.SyncManager.Providers.Outlook;
 using BrivoRio.SyncManager.Storage;
@@ -174,7 +174,7 @@ namespace BrivoRio.SyncManager
 				this.RegisterCallbacks(source);
 				this.RegisterCallbacks(dest);
 
-				// Performs upload and download sync first, then download
+				// Performs upload and download sync first, then upload
 				source.LocalDownload = true;
 				syncOrchestrator = new SyncOrchestrator()
 						{
@@ -188,7 +188,7 @@ namespace BrivoRio.SyncManager
 				source.LocalDownload = false;
 				// The second pass reuses the orchestrator, and its result is not kept. The logged
 				// counts describe the first pass only.
-				syncOrchestrator.Direction = SyncDirectionOrder.Download;
+				syncOrchestrator.Direction = SyncDirectionOrder.Upload;
 				syncOrchestrator.Synchronize();
 				// FolderCompleted is raised only when both passes finish without throwing.
 				// Otherwise the catch reports through Error instead.
@@ -222,14 +222,14 @@ namespace BrivoRio.SyncManager
 				syncOrchestrator = null;
 
 				if (outlookFolder != null)
-					Marshal.ReleaseComObject(outlookFolder);
+					if (Marshal.IsComObject(outlookFolder)) Marshal.ReleaseComObject(outlookFolder);
 
 				if (destOutlookFolder != null)
-					Marshal.ReleaseComObject(destOutlookFolder);
+					if (Marshal.IsComObject(destOutlookFolder)) Marshal.ReleaseComObject(destOutlookFolder);
 
 				// The session is released last because the folder was obtained from it.
 				if (session != null)
-					Marshal.ReleaseComObject(session);
+					if (Marshal.IsComObject(session)) Marshal.ReleaseComObject(session);
 			}
 		}
 

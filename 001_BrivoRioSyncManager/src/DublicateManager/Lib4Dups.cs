@@ -126,10 +126,10 @@ namespace BrivoRio.SyncManager.DublicateManager
                 foundItems = foundItemsList.ToArray();
                 // Released only after the array is built. The items in foundItems stay in use by
                 // the caller.
-                Marshal.FinalReleaseComObject(filterRenamed);
-                Marshal.FinalReleaseComObject(fItems);
-                Marshal.FinalReleaseComObject(folder);
-                Marshal.FinalReleaseComObject(tab);
+                if (Marshal.IsComObject(filterRenamed)) Marshal.FinalReleaseComObject(filterRenamed);
+                if (Marshal.IsComObject(fItems)) Marshal.FinalReleaseComObject(fItems);
+                if (Marshal.IsComObject(folder)) Marshal.FinalReleaseComObject(folder);
+                if (Marshal.IsComObject(tab)) Marshal.FinalReleaseComObject(tab);
                 FindDuplicatesRet = Info;
             }
             catch (Exception ex)
@@ -896,13 +896,13 @@ namespace BrivoRio.SyncManager.DublicateManager
                     util.HrSetOneProp(receivedItem.MAPIOBJECT, idProp, existingItem.EntryID, true);
                 }
 
-                Marshal.ReleaseComObject(BackupConflictFolder);
-                Marshal.ReleaseComObject(filterRenamed);
-                Marshal.ReleaseComObject(fItems2);
+                if (Marshal.IsComObject(BackupConflictFolder)) Marshal.ReleaseComObject(BackupConflictFolder);
+                if (Marshal.IsComObject(filterRenamed)) Marshal.ReleaseComObject(filterRenamed);
+                if (Marshal.IsComObject(fItems2)) Marshal.ReleaseComObject(fItems2);
                 util.Cleanup();
-                Marshal.ReleaseComObject(util);
-                Marshal.ReleaseComObject(andrs);
-                Marshal.ReleaseComObject(Cont);
+                if (Marshal.IsComObject(util)) Marshal.ReleaseComObject(util);
+                if (Marshal.IsComObject(andrs)) Marshal.ReleaseComObject(andrs);
+                if (Marshal.IsComObject(Cont)) Marshal.ReleaseComObject(Cont);
                 ConflictRet = InfConflict;
             }
             catch (Exception ex)

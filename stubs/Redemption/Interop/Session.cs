@@ -197,8 +197,8 @@ namespace Interop.Redemption
         object ICore.Core { get { return item; } }
         /// <summary>Empty until the item is saved.</summary>
         public string EntryID { get { return item.EntryID ?? ""; } }
-        public string Subject { get { return item.Str(Tags.Subject); } set { item[Tags.Subject] = value; } }
-        public string Body { get { return item.Str(Tags.Body); } set { item[Tags.Body] = value; } }
+        public string Subject { get { return item.Str(Tags.Subject) ?? ""; } set { item[Tags.Subject] = value; } }
+        public string Body { get { return item.Str(Tags.Body) ?? ""; } set { item[Tags.Body] = value; } }
         public int Size { get { return item.Size; } }
         public void Save() { item.Save(); }
 

@@ -56,8 +56,8 @@ namespace Redemption
         /// <summary>Empty until the item is saved.</summary>
         public string EntryID { get { return item.EntryID ?? ""; } }
         public string MessageClass { get { return item.Str(Tags.MessageClass); } set { item[Tags.MessageClass] = value; } }
-        public string Subject { get { return item.Str(Tags.Subject); } set { item[Tags.Subject] = value; } }
-        public string Body { get { return item.Str(Tags.Body); } set { item[Tags.Body] = value; } }
+        public string Subject { get { return item.Str(Tags.Subject) ?? ""; } set { item[Tags.Subject] = value; } }
+        public string Body { get { return item.Str(Tags.Body) ?? ""; } set { item[Tags.Body] = value; } }
         public int BodyFormat { get { return item.Int(Tags.BodyFormat); } set { item[Tags.BodyFormat] = value; } }
         public RDOFolder Parent { get { return session.Wrap(item.Folder); } }
         public DateTime LastModificationTime { get { return item.Date(Tags.LastModificationTime); } }

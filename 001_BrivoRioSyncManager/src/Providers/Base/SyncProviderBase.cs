@@ -7,9 +7,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
-using BrivoRio.SyncManager.Configuration;
 using BrivoRio.SyncManager.Model;
-using BrivoRio.SyncManager.Output;
 using BrivoRio.SyncManager.Storage;
 using Microsoft.Synchronization;
 using Microsoft.Synchronization.MetadataStorage;
@@ -500,6 +498,7 @@ namespace BrivoRio.SyncManager.Providers.Base
             // Reports the batch work estimate as the Added count. Changed and Deleted are always
             // zero here.
             OnEnumeratedLocalChanges(new EnumeratedLocalChangesEventArgs((int)sourceChanges.BatchWorkEstimate, 0, 0));
+            Backup(sourceChanges.BatchWorkEstimate);
             var notifyingChangeApplier = new NotifyingChangeApplier(IdFormats);
             // Id collisions use the ApplicationDefined policy, so they come back to SaveItemChange
             // as ChangeId... actions and are not resolved by the framework.

@@ -42,7 +42,7 @@ namespace BrivoRio.SyncManager.Providers.Outlook
         return;
 
       // Only the collection is released; the items handed out by Current are not.
-      Marshal.ReleaseComObject(items);
+      if (Marshal.IsComObject(items)) Marshal.ReleaseComObject(items);
       isDisposed = true;
     }
 

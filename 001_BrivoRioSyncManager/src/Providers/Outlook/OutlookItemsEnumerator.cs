@@ -5,7 +5,6 @@ using System.Linq;
 
 using BrivoRio.SyncManager.Providers.Base;
 
-using JaldaRel.SyncManager.Utils;
 
 using Microsoft.Synchronization;
 using JaldaRel.Sync2.Backup;
@@ -200,12 +199,12 @@ namespace BrivoRio.SyncManager.Providers.Outlook
                 {
                     // The collection and the found item are released in the finally block, so the
                     // COM references are freed even when Find or Delete throws.
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(items);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(items)) System.Runtime.InteropServices.Marshal.ReleaseComObject(items);
                 }
 
                 if (entry != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(entry);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(entry)) System.Runtime.InteropServices.Marshal.ReleaseComObject(entry);
                 }
             }
         }
@@ -224,7 +223,7 @@ namespace BrivoRio.SyncManager.Providers.Outlook
                 {
                     // The folder's COM reference is released and the property is cleared, so Name,
                     // EntryId, StoreId and the item methods must not be used after Dispose.
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(Folder);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(Folder)) System.Runtime.InteropServices.Marshal.ReleaseComObject(Folder);
                     Folder = null;
                 }
 

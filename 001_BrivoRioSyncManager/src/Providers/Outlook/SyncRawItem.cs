@@ -162,7 +162,7 @@ namespace BrivoRio.SyncManager.Providers.Outlook
       if(RdoItem != null)
       {
         // Releases the COM reference and nulls the field so a repeated dispose skips the release.
-        Marshal.ReleaseComObject(RdoItem);
+        if (Marshal.IsComObject(RdoItem)) Marshal.ReleaseComObject(RdoItem);
         RdoItem   = null;
       }
     }

@@ -173,6 +173,26 @@ namespace BrivoRio.SyncManager.Providers.Google.Tasks
       return true;
     }
 
+    /// <summary>
+    /// The remote task that won the merge takes the incoming Outlook item's fields.
+    /// </summary>
+    protected override bool ProcessItemMerge(SyncItem destinationItem, SyncItem sourceItem, out string itemDescription)
+    {
+      itemDescription = sourceItem.Subject;
+
+      try
+      {
+        Client.UpdateItem(destinationItem.ProviderId, (SyncRawItem) sourceItem);
+      }
+      catch (Exception ex)
+      {
+        Log.Error(ex);
+        return false;
+      }
+
+      return true;
+    }
+
     private static readonly Logger Log = LogManager.GetCurrentClassLogger();
   }
 }

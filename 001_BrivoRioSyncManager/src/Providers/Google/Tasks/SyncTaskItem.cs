@@ -107,6 +107,13 @@ namespace BrivoRio.SyncManager.Providers.Google.Tasks
     }
 
     /// <summary>
+    /// Tasks reach the server through GoogleTasksClient; there is nothing to write here.
+    /// </summary>
+    public override void Save()
+    {
+    }
+
+    /// <summary>
     /// Task-list items are never filtered on this side.
     /// </summary>
     public override bool IsFiltered(Filter syncFilter)
