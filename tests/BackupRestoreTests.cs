@@ -180,7 +180,7 @@ namespace Tests
         /// <summary>
         /// Calls answer for each open window until it returns true for that window.
         /// </summary>
-        Timer Drive(Func<Form, bool> answer)
+        internal static Timer Drive(Func<Form, bool> answer)
         {
             var answered = new HashSet<Form>();
             var timer = new Timer { Interval = 100 };
@@ -215,7 +215,7 @@ namespace Tests
         /// <summary>
         /// Posted, so a dialog that the click opens runs outside the timer's tick, and gets its own.
         /// </summary>
-        static bool Click(Form form, string button)
+        internal static bool Click(Form form, string button)
         {
             form.BeginInvoke((Action)((Button)form.Controls.Find(button, true)[0]).PerformClick);
             return true;
