@@ -85,10 +85,13 @@ namespace Tests
                 items[2].Remove();
                 inbox.Add(Item("A4", "fourth"));
                 doc.Save(mailbox);
+                long logged = LogLength();
                 // The user answers Yes to a backup of the folder as it is before the restore.
                 using (Drive(f => f.Name == "MainForm" ? Choose(f, "RestoreButton") : f.Name == "CustomMessageBox" ? Click(f, "YesButton") : Dismiss(f)))
                     Assert.True(br.RestoreFolder(Inbox, null));
                 Assert.Equal(2, br.GetFolderBackupFilesCount(Inbox, null));
+                // OpenFolderAfterRestore is on by default: Outlook can't be reached here, so the attempt is logged.
+                Assert.Contains("ShowInOutlook", LogSince(logged));
             }
             Assert.Equal(new[] { "first", "second", "third" }, Subjects(mailbox, "Inbox"));
             Assert.Equal(new[] { "first, changed", "fourth" }, Subjects(mailbox, "Deleted Items"));
@@ -98,11 +101,21 @@ namespace Tests
         [Fact]
         public void CopyPutsTheBackupIntoAFolderBesideTheOriginal()
         {
-            using (var br = new BackupRestore(BackupRestore.RunModes.rmUI, Language.LangCodes.EN))
+            BackupRestoreSettings.Settings.OpenFolderAfterRestore = false;
+            try
             {
-                Assert.True(br.BackupFolder(Inbox, null, true));
-                using (Drive(f => f.Name == "MainForm" ? Choose(f, "CopyButton") : Dismiss(f)))
-                    Assert.True(br.RestoreFolder(Inbox, null));
+                using (var br = new BackupRestore(BackupRestore.RunModes.rmUI, Language.LangCodes.EN))
+                {
+                    Assert.True(br.BackupFolder(Inbox, null, true));
+                    long logged = LogLength();
+                    using (Drive(f => f.Name == "MainForm" ? Choose(f, "CopyButton") : Dismiss(f)))
+                        Assert.True(br.RestoreFolder(Inbox, null));
+                    Assert.DoesNotContain("ShowInOutlook", LogSince(logged));
+                }
+            }
+            finally
+            {
+                BackupRestoreSettings.Settings.OpenFolderAfterRestore = true;
             }
             var copy = XElement.Load(mailbox).Elements("folder").Single(f => ((string)f.Attribute("name")).StartsWith("Inbox (backup of "));
             Assert.Equal(new[] { "first", "second", "third" }, copy.Elements("item").Select(i => (string)i.Element("Subject")).OrderBy(s => s));
@@ -175,6 +188,21 @@ namespace Tests
         static string[] Subjects(string storeFile, string folder)
         {
             return Folder(XElement.Load(storeFile), folder).Elements("item").Select(i => (string)i.Element("Subject")).OrderBy(s => s, StringComparer.Ordinal).ToArray();
+        }
+
+        static string LogFile
+        {
+            get { return Path.Combine(Logs.Path, "FullLogs.log"); }
+        }
+
+        static long LogLength()
+        {
+            return File.Exists(LogFile) ? new FileInfo(LogFile).Length : 0;
+        }
+
+        static string LogSince(long length)
+        {
+            return File.Exists(LogFile) ? System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(LogFile).Skip((int)length).ToArray()) : "";
         }
 
         /// <summary>

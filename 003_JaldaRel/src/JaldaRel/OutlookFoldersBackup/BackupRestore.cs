@@ -47,6 +47,8 @@ namespace JaldaRel.OutlookFoldersBackup
         public BackupRestore(RunModes Mode, Language.LangCodes LangCode)
         {
             BackupRestore.Mode = Mode;
+            // The settings' static constructor points Logs at LogsDirectory before anything here logs.
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(BackupRestoreSettings).TypeHandle);
             try
             {
                 Language.SetLanguage(LangCode);
@@ -132,7 +134,11 @@ namespace JaldaRel.OutlookFoldersBackup
                 else if (info.IsBackupBeforeRestoreAction && !Backup(folder, false, info))
                     return false;
                 tray = ShowTray(true, "restore", folder.Name);
-                return _provider.RestoreFolderFromPST(folder, info);
+                if (!_provider.RestoreFolderFromPST(folder, info))
+                    return false;
+                if (BackupRestoreSettings.Settings.OpenFolderAfterRestore)
+                    ShowInOutlook(folder);
+                return true;
             }
             catch (Exception ex)
             {
@@ -182,6 +188,23 @@ namespace JaldaRel.OutlookFoldersBackup
         private static bool IsBackupOf(FolderBackupInfo Backup, string EntryID)
         {
             return String.Equals(Backup.LocalFolderID, EntryID, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// Makes the folder Outlook's current one, late-bound as MainForm's Open PST reaches Outlook.
+        /// A failure is only logged.
+        /// </summary>
+        private static void ShowInOutlook(Interop.Redemption.IRDOFolder Folder)
+        {
+            try
+            {
+                dynamic app = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
+                app.ActiveExplorer().CurrentFolder = app.Session.GetFolderFromID(Folder.EntryID, Folder.StoreID);
+            }
+            catch (Exception ex)
+            {
+                Logs.Log(ex);
+            }
         }
 
         private void LoadBackups(MainForm Form, string EntryID)
