@@ -5,8 +5,13 @@ using BrivoRio.SyncManager.Storage.SQLite;
 // Usage: StorageExample.exe <folder> <key> <value> [<missing key>]
 class Program
 {
-    static void Main(string[] args)
+    static int Main(string[] args)
     {
+        if (args.Length < 3)
+        {
+            Console.WriteLine("Usage: StorageExample.exe <folder> <key> <value> [<missing key>]");
+            return 2;
+        }
         var factory = new SQLiteStorageFactory(args[0]);
         using (var storage = factory.OpenKeyValueStorage("example", "values", "kv"))
         {
@@ -20,5 +25,6 @@ class Program
             if (args.Length > 3)
                 Console.WriteLine("{0} = {1}", args[3], storage.TryGet(args[3], out value) ? value : "(missing)");
         }
+        return 0;
     }
 }

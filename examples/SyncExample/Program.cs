@@ -40,6 +40,8 @@ class Program
             engine.CustomMessage += (s, e) => Console.WriteLine("CustomMessage: 0x{0:x}", e.MessageCode);
             engine.Synchronize(AccessToken);
         }
+        if (failed)
+            return 1;
 
         Console.WriteLine("Outlook folder {0}:", folder.Name);
         foreach (RDOMail item in session.GetFolderFromID(local.EntryId, local.StoreId).Items)
@@ -51,7 +53,7 @@ class Program
         Console.WriteLine("Task list {0}:", remote.EntryId);
         foreach (SyncTaskItem task in new GoogleTasksClient(remote.EntryId, Guid.Empty, null, AccessToken).FetchTasks())
             Console.WriteLine("  {0} | {1} | due {2} | {3}", task.Subject, task.Body, task.DueDate.HasValue ? Date(task.DueDate.Value) : "-", task.IsCompleted ? "completed" : "open");
-        return failed ? 1 : 0;
+        return 0;
     }
 
     static RDOFolder FindFolder(RDOSession session, string entryIdOrPath)
