@@ -33,11 +33,11 @@ namespace BrivoRio.SyncManager.DublicateManager
                 // LocalMachine.
                 if (selectedRegistryLocation == RegistryLocation.CurrentUser)
                 {
-                    Registry.CurrentUser.CreateSubKey(key);
+                    Registry.CurrentUser.CreateSubKey(key).Close();
                 }
                 else
                 {
-                    Registry.LocalMachine.CreateSubKey(key);
+                    Registry.LocalMachine.CreateSubKey(key).Close();
                 }
             }
             catch (Exception e)
@@ -88,9 +88,12 @@ namespace BrivoRio.SyncManager.DublicateManager
                 }
 
                 // Checking first avoids the exception DeleteValue raises for a missing value.
-                if (sk.GetValue(valueName) != null)
+                using (sk)
                 {
-                    sk.DeleteValue(valueName);
+                    if (sk.GetValue(valueName) != null)
+                    {
+                        sk.DeleteValue(valueName);
+                    }
                 }
             }
             catch (Exception e)
@@ -126,7 +129,11 @@ namespace BrivoRio.SyncManager.DublicateManager
                 {
                     return defaultValue;
                 }
-                object value = sk.GetValue(valueName);
+                object value;
+                using (sk)
+                {
+                    value = sk.GetValue(valueName);
+                }
 
                 if (value == null)
                 {
@@ -162,6 +169,7 @@ namespace BrivoRio.SyncManager.DublicateManager
                     {
                         return false;
                     }
+                    sk1.Close();
                     return true;
                 }
                 else if (selectedRegistryLocation == RegistryLocation.ClassesRoot)
@@ -171,6 +179,7 @@ namespace BrivoRio.SyncManager.DublicateManager
                     {
                         return false;
                     }
+                    sk1.Close();
                     return true;
                 }
                 else
@@ -180,6 +189,7 @@ namespace BrivoRio.SyncManager.DublicateManager
                     {
                         return false;
                     }
+                    sk1.Close();
                     return true;
                 }
             }
@@ -220,7 +230,10 @@ namespace BrivoRio.SyncManager.DublicateManager
                     }
                 }
 
-                sk.SetValue(valueName, valueObject, valueKind);
+                using (sk)
+                {
+                    sk.SetValue(valueName, valueObject, valueKind);
+                }
             }
             catch (Exception e)
             {

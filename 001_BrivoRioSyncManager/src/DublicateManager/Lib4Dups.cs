@@ -88,9 +88,10 @@ namespace BrivoRio.SyncManager.DublicateManager
                 var fItems = folder.Items;
                 var tab = fItems.MAPITable;
                 var filterRenamed = tab.Filter;
-                // GetFilter fills this table's filter object in place. The filter must come from
-                // the same MAPITable, or Restrict will not narrow fItems.
-                GetFilter(receivedItem, filterRenamed);
+                // GetFilter fills this table's filter object in place, and gives null for a class
+                // it builds no restriction for. The filter must come from the same MAPITable, or
+                // Restrict will not narrow fItems.
+                filterRenamed = GetFilter(receivedItem, filterRenamed);
                 if (filterRenamed == null)
                 {
                     FTErrorLogger.LogInfo("Filter is nothing");
@@ -275,8 +276,7 @@ namespace BrivoRio.SyncManager.DublicateManager
         }
 
         /// <summary>
-        /// The folderID and storeID arguments are not passed on. The search always runs in the
-        /// received item's parent folder.
+        /// Without a folderID the search runs in the received item's parent folder.
         /// </summary>
         public short ManageDuplicates(RDOMail receivedItem, string folderID = "", string storeID = "", EUsrSelection userSelection = EUsrSelection.UsrMergeItems, string sID = "")
         {
@@ -284,9 +284,9 @@ namespace BrivoRio.SyncManager.DublicateManager
             try
             {
                 RDOMail[] foundItems;
-                short findDuplicateRet = FindDuplicates(receivedItem, out foundItems, "", "", userSelection, "");
+                short findDuplicateRet = FindDuplicates(receivedItem, out foundItems, folderID, storeID, userSelection, sID);
                 if (foundItems != null && foundItems.Length > 0)
-                    ManageDuplicatesRet = ProceedDuplicates(receivedItem, foundItems, userSelection, "");
+                    ManageDuplicatesRet = ProceedDuplicates(receivedItem, foundItems, userSelection, sID);
                 else
                     ManageDuplicatesRet = findDuplicateRet;
                 return ManageDuplicatesRet;
@@ -619,14 +619,15 @@ namespace BrivoRio.SyncManager.DublicateManager
                 if (folderRoot is null)
                     return;
                 timeNow = DateTime.Now;
-                if (!string.IsNullOrEmpty(timeNow.ToString("AMPM")))
-                    sDate = timeNow.ToString("yyyy_MM_dd_h_m_AMPM");
+                if (!string.IsNullOrEmpty(timeNow.ToString("tt")))
+                    sDate = timeNow.ToString("yyyy_MM_dd_h_m_tt");
                 else
                     sDate = timeNow.ToString("yyyy_MM_dd_HH_mm");
                 folderName = oFolder.Name;
                 existBackup = (RDOFolder)folderRoot.Folders.Item(folderName);
                 // A backup with the same name already exists, so the copy is made through
-                // UpdFolder when it resolves, then renamed with the stamp and moved under Backups.
+                // UpdFolder, then renamed with the stamp and moved under Backups. Without UpdFolder
+                // no backup is made.
                 if (existBackup != null)
                 {
                     try
@@ -644,7 +645,7 @@ namespace BrivoRio.SyncManager.DublicateManager
                     }
                     else
                     {
-                        tempItem = oFolder;
+                        throw new Exception("Can't resolve the update folder to back up '" + folderName + "'");
                     }
 
                     tempItem.Name = folderName + "_" + sDate;
@@ -969,10 +970,9 @@ namespace BrivoRio.SyncManager.DublicateManager
         /// Only tasks get a restriction. The subject must match, ignoring case and non-spacing
         /// characters. Each of the two named date properties must lie within one second either side
         /// of the received value, or be absent when the received item lacks it. For example,
-        /// 10:00:00 matches 09:59:59 through 10:00:01. Other classes leave the AND restriction
-        /// empty.
+        /// 10:00:00 matches 09:59:59 through 10:00:01. Other classes, and a failure, give null.
         /// </summary>
-        private void GetFilter(RDOMail oItem, TableFilter filterRenamed)
+        private TableFilter GetFilter(RDOMail oItem, TableFilter filterRenamed)
         {
             try
             {
@@ -1000,7 +1000,7 @@ namespace BrivoRio.SyncManager.DublicateManager
                     case "IPM.StickyNote":
                     case "IPM.Post":
                         {
-                            break;
+                            return null;
                         }
 
                     // no special processing required
@@ -1064,14 +1064,17 @@ namespace BrivoRio.SyncManager.DublicateManager
 
                     default:
                         {
-                            break;
+                            return null;
                         }
                 }
             }
             catch (Exception ex)
             {
                 FTErrorLogger.Log(ex);
+                return null;
             }
+
+            return filterRenamed;
         }
 
         /// <summary>

@@ -186,7 +186,7 @@ namespace BrivoRio.SyncManager.Providers.Outlook
                 items = Folder.Items;
                 // The id is escaped before it is placed in the quoted literal, so "a'b" becomes
                 // "a''b" and stays inside the WHERE clause.
-                entry = Folder.Items.Find(string.Format("SELECT EntryId FROM Folder  WHERE EntryId = '{0}'", EscapeSqlLiteral(entryId)));
+                entry = items.Find(string.Format("SELECT EntryId FROM Folder  WHERE EntryId = '{0}'", EscapeSqlLiteral(entryId)));
 
                 if (entry != null)
                 {
@@ -354,15 +354,8 @@ namespace BrivoRio.SyncManager.Providers.Outlook
             // The IsDisposed flag makes a second Dispose call do nothing.
             if (!IsDisposed)
             {
-                if (isDisposing)
-                {
-                    // Disposing the enumerator disposes every item in the duplicates list it
-                    // walked, so those items cannot be used once a foreach over them ends.
-                    foreach (SyncRawItem item in duplicates.items)
-                    {
-                        item.Dispose();
-                    }
-                }
+                // The items belong to the duplicates list, which may be walked again, so they
+                // stay usable after the enumerator is disposed.
             }
 
             IsDisposed = true;

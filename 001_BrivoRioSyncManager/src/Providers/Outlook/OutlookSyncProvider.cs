@@ -71,13 +71,14 @@ namespace BrivoRio.SyncManager.Providers.Outlook
       conflictingItem   = null;
 
       SyncRawItem         newItem     = null;
+      IEnumerable<SyncRawItem> duplicates = null;
       try
       {
         newItem = Folder.CreateItem(item);
 
         // The new item is not yet saved; existing items already in the folder are searched as
         // candidates.
-        var duplicates    = Folder.FindDuplicates(newItem);
+        duplicates        = Folder.FindDuplicates(newItem);
         var isMerged      = false;
         foreach(var duplicate in duplicates)
         {
@@ -128,9 +129,12 @@ namespace BrivoRio.SyncManager.Providers.Outlook
       }
       finally
       {
-        // Disposal releases the COM object whether or not the item was saved.
+        // Disposal releases the COM objects whether or not the item was saved.
         if(newItem != null)
           newItem.Dispose();
+        if(duplicates != null)
+          foreach(var duplicate in duplicates)
+            duplicate.Dispose();
       }
 
       return true;
@@ -193,11 +197,12 @@ namespace BrivoRio.SyncManager.Providers.Outlook
 
       itemDescription = item.Subject;
 
+      SyncRawItem outlookItem = null;
       try
       {
         // The existing local item is loaded by its stored id and overwritten from the incoming
         // data before saving.
-        var outlookItem   = (SyncRawItem)GetSyncItemInternal(change.ItemId);
+        outlookItem   = (SyncRawItem)GetSyncItemInternal(change.ItemId);
         item.CopyTo(outlookItem);
         outlookItem.Save();
 
@@ -209,6 +214,11 @@ namespace BrivoRio.SyncManager.Providers.Outlook
         var errorData  = 
           new RecoverableErrorData(ex, item.Subject, ex.ToString());
         context.RecordRecoverableErrorForItem(errorData);
+      }
+      finally
+      {
+        if(outlookItem != null)
+          outlookItem.Dispose();
       }
 
       return true;

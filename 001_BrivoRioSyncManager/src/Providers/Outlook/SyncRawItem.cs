@@ -74,8 +74,8 @@ namespace BrivoRio.SyncManager.Providers.Outlook
       // Reset after the copy, and on this item rather than the target.
       RdoItem[PR_RTF_IN_SYNC]   = false;
 
-      // Flags are reapplied here on the source item itself, not on the copy target.
-      SetItemFlags(RdoItem, Flags);
+      // The read and sent state of this item is set on the copy target.
+      SetItemFlags(outlook.RdoItem, Flags);
     }
 
     public override void Save()
