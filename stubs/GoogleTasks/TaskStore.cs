@@ -125,6 +125,21 @@ namespace Google.Apis.Tasks.v1
             return task;
         }
 
+        /// <summary>Replaces the task's fields with the body's: a field the body leaves unset is cleared.</summary>
+        internal Task UpdateTask(string listId, string taskId, Task body)
+        {
+            var task = FindTask(this.FindList(listId), taskId);
+            task.Title = body.Title;
+            task.Notes = body.Notes;
+            task.Status = body.Status ?? "needsAction";
+            task.Due = body.Due;
+            task.Completed = body.Completed;
+            task.Hidden = body.Hidden;
+            task.Updated = Now();
+            this.Save();
+            return task;
+        }
+
         internal string DeleteTask(string listId, string taskId)
         {
             var task = FindTask(this.FindList(listId), taskId);

@@ -96,6 +96,11 @@ namespace Google.Apis.Tasks.v1
             return new ServiceRequest<Task>(this.service, store => store.PatchTask(tasklist, task, body));
         }
 
+        public ServiceRequest<Task> Update(Task body, string tasklist, string task)
+        {
+            return new ServiceRequest<Task>(this.service, store => store.UpdateTask(tasklist, task, body));
+        }
+
         /// <summary>Marks the task deleted; its response is empty.</summary>
         public ServiceRequest<string> Delete(string tasklist, string task)
         {

@@ -18,7 +18,7 @@ namespace BrivoRio.SyncManager.Providers.Google.Tasks
             // returning false.
             if (!DateTime.TryParse(task1.Updated, out t1))
                 throw new ArgumentException("task1");
-            if (!DateTime.TryParse(task1.Updated, out t2))
+            if (!DateTime.TryParse(task2.Updated, out t2))
                 throw new ArgumentException("task2");
 
             return t1.CompareTo(t2) == 0;

@@ -72,11 +72,12 @@ namespace BrivoRio.SyncManager.Providers.Google.Tasks
             IList<TaskList> taskLists = null;
             try
             {
-                // Any failure here is swallowed and treated the same as having no lists.
+                // Any failure here is logged and treated the same as having no lists.
                 taskLists = this.Service.Tasklists.List().Fetch().Items;
             }
-            catch
+            catch (Exception e)
             {
+                Log.Error("Unable to fetch task lists", e);
             }
             if (taskLists == null)
             {
@@ -332,10 +333,11 @@ namespace BrivoRio.SyncManager.Providers.Google.Tasks
             {
                 var newTask = CreateTask(syncItem);
 
-                // The patch result is discarded. The follow-up Get supplies the state that is
-                // returned and cached.
+                // The update replaces the whole task, so a cleared due date or completion is
+                // cleared on the server too. Its result is discarded. The follow-up Get supplies
+                // the state that is returned and cached.
                 RetryAgent.ExecuteAction(
-                    () => Service.Tasks.Patch(newTask, taskListId, taskId).Fetch());
+                    () => Service.Tasks.Update(newTask, taskListId, taskId).Fetch());
 
                 var updTask = RetryAgent.ExecuteAction(() => Service.Tasks.Get(taskListId, taskId).Fetch());
 
