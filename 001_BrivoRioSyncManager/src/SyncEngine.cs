@@ -144,9 +144,10 @@ namespace BrivoRio.SyncManager
 
 			try
 			{
-				// TotalChanges restarts from zero on every call and is refilled by
-				// OnEnumeratedLocalChanges during the passes.
+				// TotalChanges and ChangesApplied restart from zero on every call, and are refilled
+				// by OnEnumeratedLocalChanges and the applied changes during the passes.
 				TotalChanges = 0;
+				ChangesApplied = 0;
 
 				// open a MAPI profile
 				session = RedemptionLoader.new_RDOSession();

@@ -49,8 +49,7 @@ namespace BrivoRio.SyncManager.Model
         }
 
         /// <summary>
-        /// Returns true even when the id already exists and Add throws, so the result cannot tell a
-        /// new entry from an existing one.
+        /// Returns false when the id already exists; the cached entry is then left as it was.
         /// </summary>
         public bool TryAdd(string id, T item)
         {
@@ -62,7 +61,7 @@ namespace BrivoRio.SyncManager.Model
             }
             catch
             {
-                return true;
+                return false;
             }
             finally
             {

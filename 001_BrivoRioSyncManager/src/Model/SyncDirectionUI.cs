@@ -16,13 +16,13 @@ namespace BrivoRio.SyncManager.Model
 
         public override string ToString()
         {
-            // The labels are mapped from the framework enum values exactly as listed; anything
-            // else shows as two-way.
+            // Outlook is the local side and Google the remote one, so an upload goes from Outlook
+            // to Google. Both two-way orders show as two-way.
             switch (this.Direction)
             {
-                case SyncDirectionOrder.UploadAndDownload:
-                    return "Google To Outlook";
                 case SyncDirectionOrder.Download:
+                    return "Google To Outlook";
+                case SyncDirectionOrder.Upload:
                     return "Outlook to Google";
                 default:
                     return "Two-way";

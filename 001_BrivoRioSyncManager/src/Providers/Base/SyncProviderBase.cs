@@ -491,21 +491,28 @@ namespace BrivoRio.SyncManager.Providers.Base
             object changeDataRetriever, SyncCallbacks syncCallbacks,
             SyncSessionStatistics sessionStatistics)
         {
-            // The batch is applied in one metadata transaction. No rollback is attempted here if
-            // the applier throws.
+            // The batch is applied in one metadata transaction, rolled back if the applier throws.
             MetaStore.BeginTransaction();
-            IEnumerable<ItemChange> localVersions = Metadata.GetLocalVersions(sourceChanges);
-            // Reports the batch work estimate as the Added count. Changed and Deleted are always
-            // zero here.
-            OnEnumeratedLocalChanges(new EnumeratedLocalChangesEventArgs((int)sourceChanges.BatchWorkEstimate, 0, 0));
-            Backup(sourceChanges.BatchWorkEstimate);
-            var notifyingChangeApplier = new NotifyingChangeApplier(IdFormats);
-            // Id collisions use the ApplicationDefined policy, so they come back to SaveItemChange
-            // as ChangeId... actions and are not resolved by the framework.
-            notifyingChangeApplier.ApplyChanges(resolutionPolicy, CollisionConflictResolutionPolicy.ApplicationDefined,
-                sourceChanges, changeDataRetriever as IChangeDataRetriever, localVersions, Metadata.GetKnowledge(),
-                Metadata.GetForgottenKnowledge(), this, ConflictsLog, CurrentSessionContext, syncCallbacks);
-            MetaStore.CommitTransaction();
+            try
+            {
+                IEnumerable<ItemChange> localVersions = Metadata.GetLocalVersions(sourceChanges);
+                // Reports the batch work estimate as the Added count. Changed and Deleted are always
+                // zero here.
+                OnEnumeratedLocalChanges(new EnumeratedLocalChangesEventArgs((int)sourceChanges.BatchWorkEstimate, 0, 0));
+                Backup(sourceChanges.BatchWorkEstimate);
+                var notifyingChangeApplier = new NotifyingChangeApplier(IdFormats);
+                // Id collisions use the ApplicationDefined policy, so they come back to SaveItemChange
+                // as ChangeId... actions and are not resolved by the framework.
+                notifyingChangeApplier.ApplyChanges(resolutionPolicy, CollisionConflictResolutionPolicy.ApplicationDefined,
+                    sourceChanges, changeDataRetriever as IChangeDataRetriever, localVersions, Metadata.GetKnowledge(),
+                    Metadata.GetForgottenKnowledge(), this, ConflictsLog, CurrentSessionContext, syncCallbacks);
+                MetaStore.CommitTransaction();
+            }
+            catch
+            {
+                MetaStore.RollbackTransaction();
+                throw;
+            }
         }
 
         /// <summary>
@@ -524,13 +531,21 @@ namespace BrivoRio.SyncManager.Providers.Base
             object changeDataRetriever, SyncCallbacks syncCallbacks, SyncSessionStatistics sessionStatistics)
         {
             MetaStore.BeginTransaction();
-            IEnumerable<ItemChange> fullEnumerationLocalVersions =
-                Metadata.GetFullEnumerationLocalVersions(sourceChanges);
-            var changeApplier = new NotifyingChangeApplier(IdFormats);
-            changeApplier.ApplyFullEnumerationChanges(resolutionPolicy, sourceChanges,
-                changeDataRetriever as IChangeDataRetriever, fullEnumerationLocalVersions, Metadata.GetKnowledge(),
-                Metadata.GetForgottenKnowledge(), this, CurrentSessionContext, syncCallbacks);
-            MetaStore.CommitTransaction();
+            try
+            {
+                IEnumerable<ItemChange> fullEnumerationLocalVersions =
+                    Metadata.GetFullEnumerationLocalVersions(sourceChanges);
+                var changeApplier = new NotifyingChangeApplier(IdFormats);
+                changeApplier.ApplyFullEnumerationChanges(resolutionPolicy, sourceChanges,
+                    changeDataRetriever as IChangeDataRetriever, fullEnumerationLocalVersions, Metadata.GetKnowledge(),
+                    Metadata.GetForgottenKnowledge(), this, CurrentSessionContext, syncCallbacks);
+                MetaStore.CommitTransaction();
+            }
+            catch
+            {
+                MetaStore.RollbackTransaction();
+                throw;
+            }
         }
 
         /// <summary>
