@@ -10,6 +10,7 @@ using BrivoRio.SyncManager.Providers.Outlook;
 using BrivoRio.SyncManager.Storage.SQLite;
 using DotNetOpenAuth.OAuth2;
 using Google;
+using Microsoft.Synchronization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Redemption;
@@ -127,7 +128,9 @@ namespace Tests
                 Task("E", "Call Bob", Due, new XElement("StartDate", Due)),
                 Task("F", "call bob", null),
                 Task("R", "call BOB", Due));
-            Assert.Equal(new[] { "A" }, folder.FindDuplicates(Item(folder, "R")).Select(d => d.ProviderId));
+            var found = folder.FindDuplicates(Item(folder, "R"));
+            Assert.Equal("A", found.Single().ProviderId);
+            Assert.Equal(new[] { "A" }, found.Select(d => d.ProviderId));
             Assert.Equal(new[] { "F" }, folder.FindDuplicates(Item(folder, "D")).Select(d => d.ProviderId));
         }
 
@@ -154,13 +157,40 @@ namespace Tests
                 new XElement("item", new XAttribute("entryId", "E1"), new XAttribute("class", "IPM.TaskRequest"), new XElement("Subject", "Review")),
                 new XElement("item", new XAttribute("entryId", "R1"), new XAttribute("class", "IPM.TaskRequest"), new XElement("Subject", "Review")));
             var received = Item(folder, "R1");
-            foreach (var duplicate in folder.FindDuplicates(received))
-                Assert.Equal("Merging failed (9)", Assert.Throws<Exception>(() => folder.MergeDuplicates(received, duplicate)).Message);
+            Assert.Empty(folder.FindDuplicates(received));
+            Assert.Equal("Merging failed (9)", Assert.Throws<Exception>(() => folder.MergeDuplicates(received, Item(folder, "E1"))).Message);
 
             Assert.Equal("E1", (string)FileItems("Tasks").Single().Attribute("entryId"));
             var conflict = FileItems("Duplicate Issues", "Conflicts").Single();
             Assert.Equal("Review", Prop(conflict, "Subject"));
             Assert.Contains(conflict.Elements("prop"), p => (string)p.Attribute("name") == "Lib4Dups_LinkToOriginal_1" && p.Value == "E1");
+        }
+
+        [Fact]
+        public void FolderBackupWithoutUpdateFolderLeavesTheFolderInPlace()
+        {
+            var folder = Tasks(Task("E1", "One", Due), Task("R1", "One", Due, new XElement("Importance", 2)),
+                Task("E2", "Two", Due), Task("R2", "Two", Due, new XElement("Importance", 2)));
+            var manager = new DuplicatesManager();
+            manager.LogOn(folder.Folder.Session, "bravebex.synchronizer", dir, null, false,
+                new FTLocalization { BackupFolderName = "Backup", ConflictsFolderName = "Conflicts", DuplicateIssuesName = "Duplicate Issues" });
+            Func<string, string, short> merge = (received, existing) =>
+                manager.ProceedDuplicates(Item(folder, received).RdoItem, new List<RDOMail> { Item(folder, existing).RdoItem }, EUsrSelection.UsrMergeItems, "");
+            using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\bravebex.synchronizer"))
+                key.SetValue("SafeMergeLimit", "1");
+            try
+            {
+                Assert.Equal(2, merge("R1", "E1"));
+                // A backup of the folder's name exists, and the second merge reaches the limit.
+                folder.Folder.Session.GetDefaultFolder(rdoDefaultFolders.olFolderInbox).Parent.Folders.Item("Duplicate Issues").Folders.Item("Backup").Folders.Add("Tasks");
+                Assert.Equal(2, merge("R2", "E2"));
+            }
+            finally
+            {
+                using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\bravebex.synchronizer", true))
+                    key.DeleteValue("SafeMergeLimit");
+            }
+            Assert.Equal(new[] { "E1", "E2" }, FileItems("Tasks").Select(i => (string)i.Attribute("entryId")));
         }
 
         void WriteTaskStore()
@@ -210,6 +240,11 @@ namespace Tests
             stored = StoredTask("L1", added.ProviderId);
             Assert.Equal(new[] { "Pay rent today", "completed", "2024-06-02T00:00:00Z" }, new[] { "title", "status", "completed" }.Select(p => (string)stored[p]));
             Assert.True(updated.IsCompleted);
+            // Opened again, with its due date cleared: the stored task loses both.
+            task.DateCompleted = task.DueDate = new DateTime(4501, 1, 1);
+            client.UpdateItem(added.ProviderId, outlookTask);
+            stored = StoredTask("L1", added.ProviderId);
+            Assert.Equal(new[] { "needsAction", null, null }, new[] { "status", "completed", "due" }.Select(p => (string)stored[p]));
 
             client.DeleteTask(added.ProviderId);
             Assert.True((bool)StoredTask("L1", added.ProviderId)["deleted"]);
@@ -226,6 +261,26 @@ namespace Tests
             Assert.Throws<GoogleApiRequestException>(() => client.DeleteTask("missing"));
             // Three attempts, with waits of 1, 4 and 10 seconds after them.
             Assert.InRange(watch.Elapsed.TotalSeconds, 15, 25);
+        }
+
+        [Fact]
+        public void DirectionLabelsTakeOutlookAsTheLocalSide()
+        {
+            var orders = new[] { SyncDirectionOrder.Upload, SyncDirectionOrder.Download, SyncDirectionOrder.UploadAndDownload, SyncDirectionOrder.DownloadAndUpload };
+            Assert.Equal(new[] { "Outlook to Google", "Google To Outlook", "Two-way", "Two-way" }, orders.Select(o => new BrivoRio.SyncManager.Model.SyncDirectionUI(o).ToString()));
+        }
+
+        [Fact]
+        public void CacheRefusesASecondAddUnderOneId()
+        {
+            using (var cache = new BrivoRio.SyncManager.Model.ObjectCache<string>())
+            {
+                Assert.True(cache.TryAdd("t1", "first"));
+                Assert.False(cache.TryAdd("t1", "second"));
+                string item;
+                Assert.True(cache.TryGet("t1", out item));
+                Assert.Equal("first", item);
+            }
         }
 
         [Fact]
