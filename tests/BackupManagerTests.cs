@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using BrivoRio.SyncManager.Storage.SQLite;
@@ -71,6 +72,41 @@ namespace Tests
             // The count started over after that backup.
             manager.BackupFolder(a, store, 2, English);
             Assert.Equal(2, Count(a));
+        }
+
+        [Fact]
+        public void ABackupDueWhileTheMutexIsHeldPastTheTimeoutIsPutOff()
+        {
+            using (var held = new ManualResetEvent(false))
+            using (var done = new ManualResetEvent(false))
+            {
+                // Another holder keeps the lock longer than TimeoutAfter (tests/App.config).
+                var holder = new Thread(() =>
+                {
+                    using (var other = new Mutex(false, "sync2_backup_restore"))
+                    {
+                        other.WaitOne();
+                        held.Set();
+                        done.WaitOne();
+                        other.ReleaseMutex();
+                    }
+                });
+                holder.Start();
+                held.WaitOne();
+                try
+                {
+                    manager.BackupFolder(a, store, 1, English);
+                }
+                finally
+                {
+                    done.Set();
+                    holder.Join();
+                }
+            }
+            Assert.Equal(0, Count(a));
+            // The total was kept, so the next call backs up.
+            manager.BackupFolder(a, store, 1, English);
+            Assert.Equal(1, Count(a));
         }
 
         [Fact]

@@ -84,11 +84,10 @@ namespace JaldaRel.Sync2.Backup
             totalChanges = totalChanges == uint.MaxValue ? uint.MaxValue : totalChanges + changedItems;
             
             // если папка слишком сильно изменилась, то выполняем Backup
-            if (totalChanges >= this.config.MaxChangedItems)
+            if (totalChanges >= this.config.MaxChangedItems && this.mutex.WaitOne(this.config.TimeoutAfter))
             {
                 // The wait uses the configured timeout, unlike restore and count, which wait
-                // without limit.
-                this.mutex.WaitOne(this.config.TimeoutAfter);
+                // without limit; when it times out, no backup runs and the total is kept below.
                 try
                 {
                     using (var br = new BackupRestore((LangCodes)langCode))
