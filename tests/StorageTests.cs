@@ -1,4 +1,5 @@
 using System;
+using System.Data.SQLite;
 using System.IO;
 using BrivoRio.SyncManager.Storage.SQLite;
 using Xunit;
@@ -32,6 +33,14 @@ namespace Tests
                 Assert.Null(value);
                 Assert.Throws<NotSupportedException>(() => storage.TryRemove("key"));
             }
+        }
+
+        [Fact]
+        public void AWriteThatFailsAgainOnTheRecreatedFileThrows()
+        {
+            // The value column is NOT NULL, so this write fails on the old file and on the fresh one alike.
+            using (var storage = new SQLiteStorageFactory(dir).OpenKeyValueStorage(null, "store", "table"))
+                Assert.Throws<SQLiteException>(() => storage.AddOrUpdate("key", null));
         }
 
         [Fact]

@@ -100,7 +100,7 @@ namespace BrivoRio.SyncManager.Storage.SQLite
                 SQLiteCommand command;
                 var recreate = false;
                 // The loop runs at most twice: a first failure sets recreate and retries on a
-                // fresh file, a second failure clears it and gives up after logging.
+                // fresh file, a second failure is logged and rethrown.
                 do
                 {
                     // Sqlite is very stable and don't cause commonly database corruptions, so this is just
@@ -129,13 +129,12 @@ namespace BrivoRio.SyncManager.Storage.SQLite
                             if (recreate)
                             {
                                 Log.Error("Database {0} is corrupted. Please close sync2 and remove it", dataPath);
+                                throw;
                             }
                             else
                             {
                                 Log.Warn("Database {0} is corrupted, trying to recreate.", dataPath);
                             }
-                            // After the second failure this flips back to false, which ends the
-                            // loop without throwing, so the value is silently not stored.
                             recreate = !recreate;
                         }
                     }
@@ -193,7 +192,7 @@ namespace BrivoRio.SyncManager.Storage.SQLite
         {
             // Both statements run in one transaction so the table and its index are created
             // together or not at all.
-            var trans = dbConnection.BeginTransaction();
+            using (var trans = dbConnection.BeginTransaction())
             using (var command = dbConnection.CreateCommand())
             {
                 command.Transaction = trans;
