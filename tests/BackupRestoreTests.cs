@@ -174,6 +174,55 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void RestoreListPlaceholdersTakeNoActionAndGoWhenLoadingEnds()
+        {
+            using (var form = new MainForm())
+            {
+                var list = (ListView)form.Controls.Find("RestoreListView", true)[0];
+                form.Show();
+                form.StartLoadingList();
+                list.Items[0].Selected = true;
+                Assert.False(form.Controls.Find("CopyButton", true)[0].Enabled);
+                // No backups found while loading.
+                form.AppendFoldersList(null);
+                form.DoneLoadingList();
+                Assert.Equal(new[] { Language.GetText("MainForm", "nopst") }, list.Items.Cast<ListViewItem>().Select(r => r.Text));
+            }
+        }
+
+        [Fact]
+        public void RestoreListSortsDatesSizesAndCountsByValue()
+        {
+            var older = Listed("older", new DateTime(2019, 12, 1, 12, 0, 0, DateTimeKind.Utc), 9, 9);
+            var newer = Listed("newer", new DateTime(2020, 1, 2, 12, 0, 0, DateTimeKind.Utc), 10, 10);
+            using (var form = new MainForm())
+            {
+                var list = (ListView)form.Controls.Find("RestoreListView", true)[0];
+                form.Show();
+                form.StartLoadingList();
+                form.AppendFoldersList(older);
+                form.AppendFoldersList(newer);
+                form.DoneLoadingList();
+                // Each click flips the order, and the first sorts descending.
+                foreach (var column in new[] { 1, 2, 3 })
+                {
+                    typeof(ListView).GetMethod("OnColumnClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(list, new object[] { new ColumnClickEventArgs(column) });
+                    Assert.Equal(column == 2 ? new[] { older, newer } : new[] { newer, older }, list.Items.Cast<ListViewItem>().Select(r => r.Tag));
+                }
+            }
+            older.PSTFileInfo.Delete();
+            newer.PSTFileInfo.Delete();
+        }
+
+        FolderBackupInfo Listed(string name, DateTime created, int megabytes, int items)
+        {
+            var pst = new FileInfo(Path.Combine(backups, name + ".pst"));
+            using (var file = pst.Create())
+                file.SetLength(megabytes << 20);
+            return new FolderBackupInfo { FolderPathInPST = @"\Backup of Inbox\Inbox", BackupCreationTime = created, PSTFileInfo = pst, ItemsCount = items };
+        }
+
         static XElement Item(string entryId, string subject)
         {
             return new XElement("item", new XAttribute("entryId", entryId), new XAttribute("class", "IPM.Note"),

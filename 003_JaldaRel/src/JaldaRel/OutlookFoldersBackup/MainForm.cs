@@ -156,9 +156,11 @@ namespace JaldaRel.OutlookFoldersBackup
 
                 // A null folder marks that no backups were found. The "nopst" row carries no Tag,
                 // which is why RestoreListView_SelectedIndexChanged keeps the action buttons off
-                // for it.
+                // for it. While loading, it takes the place of the trailing placeholder.
                 if (BackupFolder == null)
                 {
+                    if (_loadingList)
+                        RestoreListView.Items.RemoveAt(RestoreListView.Items.Count - 1);
                     RestoreListView.Items.Add(Language.GetText(this.Name, "nopst"));
                     return;
                 }
@@ -655,10 +657,14 @@ namespace JaldaRel.OutlookFoldersBackup
             }
             public int Compare(object x, object y)
             {
-                // Descending flips the sign of String.Compare on the text of the clicked column.
-                return (_sortOrder == SortOrder.Ascending ? 1 : -1) *
+                // Descending flips the sign. The folder column compares its text, and the date,
+                // size and item count columns compare the backups' own values.
+                FolderBackupInfo a = ((ListViewItem)x).Tag as FolderBackupInfo, b = ((ListViewItem)y).Tag as FolderBackupInfo;
+                return (_sortOrder == SortOrder.Ascending ? 1 : -1) * (_column == 0 ?
                     String.Compare(((ListViewItem)x).SubItems[_column].Text,
-                        ((ListViewItem)y).SubItems[_column].Text);
+                        ((ListViewItem)y).SubItems[_column].Text) :
+                    _column == 1 ? a.BackupCreationTime.CompareTo(b.BackupCreationTime) :
+                    _column == 2 ? a.PSTFileInfo.Length.CompareTo(b.PSTFileInfo.Length) : a.ItemsCount.CompareTo(b.ItemsCount));
             }
         }
         #endregion
@@ -695,9 +701,9 @@ namespace JaldaRel.OutlookFoldersBackup
 
                 this.SuspendLayout();
 
-                // The "nopst" row has no FolderBackupInfo in its Tag, so the actions stay off for
-                // it.
-                if (RestoreListView.SelectedItems.Count == 0 || RestoreListView.SelectedItems[0].Text == Language.GetText(this.Name, "nopst"))
+                // The "nopst" and "searching" rows have no FolderBackupInfo in their Tag, so the
+                // actions stay off for them.
+                if (RestoreListView.SelectedItems.Count == 0 || RestoreListView.SelectedItems[0].Tag == null)
                 {
                     OpenPSTButton.Enabled = false;
                     OpenPSTLocationButton.Enabled = false;
