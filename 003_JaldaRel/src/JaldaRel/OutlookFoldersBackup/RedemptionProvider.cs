@@ -38,11 +38,11 @@ namespace JaldaRel.OutlookFoldersBackup {
         }
 
         /// <summary>
-        /// Returns true only for IMAP and Exchange stores. Every other account type counts as
-        /// unrestricted.
+        /// Returns true only for IMAP and Exchange stores. Every other account type, and a store
+        /// with no account such as an added archive file, counts as unrestricted.
         /// </summary>
         public bool IsRestrictedAccount(Interop.Redemption.IRDOFolder Folder) {
-            switch (Folder.Store.StoreAccount.AccountType) {
+            switch (Folder.Store.StoreAccount?.AccountType) {
                 case Interop.Redemption.rdoAccountType.atIMAP:
                 case Interop.Redemption.rdoAccountType.atExchange:
                     return true;
@@ -340,10 +340,11 @@ namespace JaldaRel.OutlookFoldersBackup {
         }
 
         /// <summary>
-        /// Paths are compared case-insensitively. Only the first matching store is removed.
+        /// Paths are compared case-insensitively. Only the first matching store is removed, and
+        /// stores that are not PST files, such as a mailbox, are passed over.
         /// </summary>
         public void ClosePST(FileInfo PSTFileInfo) {
-            foreach (Interop.Redemption.RDOPstStore item in this._rdoSession.Stores) {
+            foreach (Interop.Redemption.RDOPstStore item in this._rdoSession.Stores.OfType<Interop.Redemption.RDOPstStore>()) {
                 if (string.Compare(item.PstPath, PSTFileInfo.FullName, true, CultureInfo.InvariantCulture) == 0) {
                     item.Remove();
                     break;
