@@ -37,8 +37,10 @@ namespace JaldaRel.OutlookFoldersBackup
       static extern IntPtr GetDC(IntPtr hdc);
       [DllImport("gdi32.dll", ExactSpelling = true, SetLastError = true)]
       static extern int SaveDC(IntPtr hdc);
+      [DllImport("gdi32.dll", ExactSpelling = true, SetLastError = true)]
+      static extern bool RestoreDC(IntPtr hdc, int state);
       [DllImport("user32.dll", ExactSpelling = true, SetLastError = true)]
-      static extern int ReleaseDC(IntPtr hdc, int state);
+      static extern int ReleaseDC(IntPtr hwnd, IntPtr hdc);
 
       [DllImport("gdi32.dll", ExactSpelling = true, SetLastError = true)]
       static extern IntPtr CreateCompatibleDC(IntPtr hDC);
@@ -115,7 +117,7 @@ namespace JaldaRel.OutlookFoldersBackup
           // The original bitmap must be selected back before the DIB can be deleted.
           SelectObject(hdcmem, holdmap);
           DeleteObject(hbitmap);
-          ReleaseDC(hdcmem, -1);
+          RestoreDC(hdcmem, -1);
           DeleteDC(hdcmem);
         }
         gph.ReleaseHdc();
@@ -201,10 +203,12 @@ namespace JaldaRel.OutlookFoldersBackup
             DeleteObject(hbitmap);
             DeleteObject(hfontmem);
 
-            ReleaseDC(hdcmem, -1);
+            RestoreDC(hdcmem, -1);
             DeleteDC(hdcmem);
           }
         }
+        // The window's DC from GetDC goes back to the window in every case.
+        ReleaseDC(hwnd, hdc);
         #endregion
       }
 

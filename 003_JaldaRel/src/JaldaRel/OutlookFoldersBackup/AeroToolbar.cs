@@ -29,6 +29,9 @@ namespace JaldaRel.OutlookFoldersBackup
     /// </summary>
     public bool Show(Form ParentForm)
     {
+      // Set first, so the toolbar drags its form even without glass.
+      _parentForm = ParentForm;
+
       // aero glass is available starting from Vista
       if (Environment.OSVersion.Version.Major < 6)
       {
@@ -42,11 +45,9 @@ namespace JaldaRel.OutlookFoldersBackup
       }
       bool dwmEnabled = false;
       // Throws rather than returning false, so callers must handle the exception.
-      if (DwmIsCompositionEnabled(ref dwmEnabled) != 0 && !dwmEnabled) {
+      if (DwmIsCompositionEnabled(ref dwmEnabled) != 0 || !dwmEnabled) {
         throw new Exception("Desktop composition is disabled");
       }
-
-      _parentForm = ParentForm;
 
       #region Do Aero Magic
       AeroGlass.Margins margin = new AeroGlass.Margins();
