@@ -70,6 +70,7 @@ namespace JaldaRel.OutlookFoldersBackup
         BackupRestoreSettings.Settings.BackupBeforeRestore = backup;
         BackupRestoreSettings.Save();
       }
+      remberDialog.Dispose();
 
       return backup;
     }

@@ -17,6 +17,7 @@ namespace JaldaRel.OutlookFoldersBackup
     class TrayIconAndNotifications : IDisposable
     {
         ManualResetEvent stopAnimation_;
+        Task animation_;
         NotifyIcon notify_;
         bool failed_ = false;
         public string AppTitle { get; set; }
@@ -67,7 +68,7 @@ namespace JaldaRel.OutlookFoldersBackup
                 notify_.ShowBalloonTip(balloonTipTimeOut_ * 1000, AppTitle, balloonTipText(), ToolTipIcon.Info);
             // LongRunning gives the animation its own thread. It shows the next of six frames
             // every 100 ms and returns to Frame1 once stopAnimation_ is set.
-            Task.Factory.StartNew(() =>
+            animation_ = Task.Factory.StartNew(() =>
               {
                   Queue<Icon> aniIcons = new Queue<Icon>(6);
                   aniIcons.Enqueue(JaldaRel.OutlookFoldersBackup.Properties.Resources.Frame1);
@@ -92,6 +93,8 @@ namespace JaldaRel.OutlookFoldersBackup
             if (notify_ != null)
             {
                 stopAnimation_.Set();
+                // The animation sets the icon until it stops, so it must end before the icon is disposed.
+                animation_.Wait();
                 // Released by a click on either the icon or the balloon.
                 ManualResetEvent mr = new ManualResetEvent(false);
                 notify_.MouseClick += (object s, MouseEventArgs e) =>
@@ -121,6 +124,8 @@ namespace JaldaRel.OutlookFoldersBackup
                 }
                 notify_.Visible = false;
                 notify_.Dispose();
+                mr.Dispose();
+                stopAnimation_.Dispose();
             }
         }
 
