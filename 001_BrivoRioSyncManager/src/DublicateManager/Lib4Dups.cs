@@ -20,10 +20,10 @@ namespace BrivoRio.SyncManager.DublicateManager
         private const short InfConflict = 9;
         private const short InfIdentical = 1;
         private const short InfNoduplicates = 0;
-        private Dictionary<string, FolderInfo> mergedItems;
+        private Dictionary<string, FolderInfo> mergedFolders;
         private List<string> receivedItemsList;
-        private string staticLogMergeSBaseID;
-        private string staticLogMergeSItemID;
+        private string lastLoggedBaseID;
+        private string lastLoggedItemID;
 
         /// <summary>
         /// Both bodies null count as equal and exactly one null counts as different. Otherwise CR,
@@ -87,12 +87,12 @@ namespace BrivoRio.SyncManager.DublicateManager
                 FTErrorLogger.LogInfo("Folder name = " + folder.Name);
                 var fItems = folder.Items;
                 var tab = fItems.MAPITable;
-                var filterRenamed = tab.Filter;
+                var filter = tab.Filter;
                 // GetFilter fills this table's filter object in place, and gives null for a class
                 // it builds no restriction for. The filter must come from the same MAPITable, or
                 // Restrict will not narrow fItems.
-                filterRenamed = GetFilter(receivedItem, filterRenamed);
-                if (filterRenamed == null)
+                filter = GetFilter(receivedItem, filter);
+                if (filter == null)
                 {
                     FTErrorLogger.LogInfo("Filter is nothing");
                     FindDuplicatesRet = InfNoduplicates;
@@ -101,7 +101,7 @@ namespace BrivoRio.SyncManager.DublicateManager
 
                 // After Restrict, fItems.Count and the enumeration below only see rows that match
                 // the restriction.
-                filterRenamed.Restrict();
+                filter.Restrict();
                 FTErrorLogger.LogInfo("Subject = " + receivedItem.Subject + " " + folder.Name + " count = " + fItems.Count);
 
                 if (fItems.Count == 0)
@@ -121,13 +121,13 @@ namespace BrivoRio.SyncManager.DublicateManager
                     }
                 }
 
-                short Info = 0;
-                if (foundItemsList.Count > Info)
+                short Info = InfNoduplicates;
+                if (foundItemsList.Count > 0)
                     Info = InfIdentical;
                 foundItems = foundItemsList.ToArray();
                 // Released only after the array is built. The items in foundItems stay in use by
                 // the caller.
-                if (Marshal.IsComObject(filterRenamed)) Marshal.FinalReleaseComObject(filterRenamed);
+                if (Marshal.IsComObject(filter)) Marshal.FinalReleaseComObject(filter);
                 if (Marshal.IsComObject(fItems)) Marshal.FinalReleaseComObject(fItems);
                 if (Marshal.IsComObject(folder)) Marshal.FinalReleaseComObject(folder);
                 if (Marshal.IsComObject(tab)) Marshal.FinalReleaseComObject(tab);
@@ -390,7 +390,7 @@ namespace BrivoRio.SyncManager.DublicateManager
 
                     if (itemMerged)
                     {
-                        MergeRet = 2;
+                        MergeRet = (short)EUsrSelection.UsrMergeItems;
                         return MergeRet;
                     }
                 }
@@ -532,44 +532,44 @@ namespace BrivoRio.SyncManager.DublicateManager
         {
             try
             {
-                FolderInfo folderItem = null;
+                FolderInfo folderInfo = null;
                 RDOMail backupItem = null;
                 if (item is null)
                     return;
                 var folder = (RDOFolder)item.Parent;
                 if (DuplicatesManager.Registry.GetValue(DuplicatesManager.RegistryPathDefault, "BackupDuringMerge", "1") != "1")
                     return;
-                if (mergedItems is null)
+                if (mergedFolders is null)
                 {
-                    mergedItems = new Dictionary<string, FolderInfo>();
+                    mergedFolders = new Dictionary<string, FolderInfo>();
                 }
-                else if (mergedItems.ContainsKey(folder.EntryID))
+                else if (mergedFolders.ContainsKey(folder.EntryID))
                 {
-                    folderItem = mergedItems[folder.EntryID];
+                    folderInfo = mergedFolders[folder.EntryID];
                 }
 
-                if (folderItem is null)
+                if (folderInfo is null)
                 {
-                    folderItem = new FolderInfo() { EntryID = folder.EntryID, StoreID = folder.StoreID };
+                    folderInfo = new FolderInfo() { EntryID = folder.EntryID, StoreID = folder.StoreID };
                 }
                 else
                 {
-                    if (folderItem.Backed)
+                    if (folderInfo.Backed)
                         return;
                     // The entry is removed here and added again below, because Add would throw on
                     // an existing key.
-                    mergedItems.Remove(folder.EntryID);
-                    if (folderItem.MergeCount == int.Parse(DuplicatesManager.Registry.GetValue(DuplicatesManager.RegistryPathDefault, "SafeMergeLimit", "15")))
+                    mergedFolders.Remove(folder.EntryID);
+                    if (folderInfo.MergeCount == int.Parse(DuplicatesManager.Registry.GetValue(DuplicatesManager.RegistryPathDefault, "SafeMergeLimit", "15")))
                     {
-                        folderItem.Backed = true;
-                        mergedItems.Add(folderItem.EntryID, folderItem);
+                        folderInfo.Backed = true;
+                        mergedFolders.Add(folderInfo.EntryID, folderInfo);
                         BackupFolder(folder);
                         return;
                     }
                 }
 
-                folderItem.MergeCount = folderItem.MergeCount + 1;
-                mergedItems.Add(folderItem.EntryID, folderItem);
+                folderInfo.MergeCount = folderInfo.MergeCount + 1;
+                mergedFolders.Add(folderInfo.EntryID, folderInfo);
                 var BackupConflictFolder = GetBackupConflictFolder();
                 if (BackupConflictFolder is null)
                     return;
@@ -593,7 +593,7 @@ namespace BrivoRio.SyncManager.DublicateManager
 
                 folder = null;
                 BackupConflictFolder = null;
-                folderItem = null;
+                folderInfo = null;
             }
             catch (Exception ex)
             {
@@ -609,7 +609,7 @@ namespace BrivoRio.SyncManager.DublicateManager
             try
             {
                 RDOFolder folderRoot = null, existBackup = null;
-                RDOFolder sourceFolder = null;
+                RDOFolder updateFolder = null;
                 string folderName = null;
                 var timeNow = default(DateTime);
                 string sDate = null;
@@ -632,30 +632,30 @@ namespace BrivoRio.SyncManager.DublicateManager
                 {
                     try
                     {
-                        sourceFolder = DuplicatesManager.RdoSession.GetFolderFromID(DuplicatesManager.UpdFolder.EntryID, DuplicatesManager.UpdFolder.StoreID);
+                        updateFolder = DuplicatesManager.RdoSession.GetFolderFromID(DuplicatesManager.UpdFolder.EntryID, DuplicatesManager.UpdFolder.StoreID);
                     }
                     catch
                     {
                     }
 
-                    RDOFolder tempItem;
-                    if (sourceFolder != null)
+                    RDOFolder folderCopy;
+                    if (updateFolder != null)
                     {
-                        tempItem = CopyOlFolder(oFolder, sourceFolder);
+                        folderCopy = CopyOlFolder(oFolder, updateFolder);
                     }
                     else
                     {
                         throw new Exception("Can't resolve the update folder to back up '" + folderName + "'");
                     }
 
-                    tempItem.Name = folderName + "_" + sDate;
-                    tempItem.MoveTo(folderRoot);
+                    folderCopy.Name = folderName + "_" + sDate;
+                    folderCopy.MoveTo(folderRoot);
                 }
                 else
                 {
                     {
-                        var withBlock = CopyOlFolder(oFolder, folderRoot);
-                        withBlock.Name = folderName + "_" + sDate;
+                        var folderCopy = CopyOlFolder(oFolder, folderRoot);
+                        folderCopy.Name = folderName + "_" + sDate;
                     }
                 }
             }
@@ -674,7 +674,6 @@ namespace BrivoRio.SyncManager.DublicateManager
         {
             bool CheckAttachmentsRet = default;
             bool isFound = default;
-            RDOAttachment receiveAttach;
             try
             {
                 isFound = false;
@@ -696,9 +695,8 @@ namespace BrivoRio.SyncManager.DublicateManager
                     return CheckAttachmentsRet;
                 }
 
-                foreach (RDOAttachment currentReceiveAttach in oReceivedItem.Attachments)
+                foreach (RDOAttachment receiveAttach in oReceivedItem.Attachments)
                 {
-                    receiveAttach = currentReceiveAttach;
                     foreach (RDOAttachment oAttach in oItem.Attachments)
                     {
                         if (string.Compare(receiveAttach.FileName, oAttach.FileName, StringComparison.OrdinalIgnoreCase) != 0)
@@ -837,8 +835,8 @@ namespace BrivoRio.SyncManager.DublicateManager
             try
             {
                 RDOFolder BackupConflictFolder = null;
-                TableFilter filterRenamed = null;
-                RDOItems fItems2 = null;
+                TableFilter filter = null;
+                RDOItems fItems = null;
                 var idProp = default(int);
                 MAPIUtils util = null;
                 if (receivedItem is null | foundItemsList.Count == 0)
@@ -855,19 +853,19 @@ namespace BrivoRio.SyncManager.DublicateManager
                 }
 
                 // The same named-property tag is used for the restriction below and for the stamp
-                // at 781, so both must stay built the same way.
+                // written on the moved item, so both must stay built the same way.
                 idProp = receivedItem.GetIDsFromNames("{00020329-0000-0000-C000-000000000046}", "Lib4Dups_Identification") + 30;
 
-                fItems2 = BackupConflictFolder.Items;
-                var tab = fItems2.MAPITable;
-                filterRenamed = tab.Filter;
-                RestrictionAnd andrs = (RestrictionAnd)filterRenamed.SetKind(RestrictionKind.RES_AND);
-                RestrictionContent Cont = (RestrictionContent)andrs.Add(RestrictionKind.RES_CONTENT);
-                Cont.ulFuzzyLevel = ContentFuzzyLevel.FL_IGNORECASE;
-                Cont.ulPropTag = idProp;
-                Cont.lpProp = sIdentificator;
-                filterRenamed.Restrict();
-                foreach (RDOMail fItem in fItems2)
+                fItems = BackupConflictFolder.Items;
+                var tab = fItems.MAPITable;
+                filter = tab.Filter;
+                RestrictionAnd andrs = (RestrictionAnd)filter.SetKind(RestrictionKind.RES_AND);
+                RestrictionContent contentRestr = (RestrictionContent)andrs.Add(RestrictionKind.RES_CONTENT);
+                contentRestr.ulFuzzyLevel = ContentFuzzyLevel.FL_IGNORECASE;
+                contentRestr.ulPropTag = idProp;
+                contentRestr.lpProp = sIdentificator;
+                filter.Restrict();
+                foreach (RDOMail fItem in fItems)
                 {
                     try
                     {
@@ -885,7 +883,7 @@ namespace BrivoRio.SyncManager.DublicateManager
                 util = new MAPIUtils();
                 receivedItem.UnRead = true;
                 // The identifier is written onto the moved item so a later conflict with the same
-                // identifier finds and replaces it at 765.
+                // identifier finds and replaces it through the restriction above.
                 util.HrSetOneProp(receivedItem.MAPIOBJECT, idProp, sIdentificator, true);
                 int i = 0;
                 foreach (var existingItem in foundItemsList)
@@ -898,12 +896,12 @@ namespace BrivoRio.SyncManager.DublicateManager
                 }
 
                 if (Marshal.IsComObject(BackupConflictFolder)) Marshal.ReleaseComObject(BackupConflictFolder);
-                if (Marshal.IsComObject(filterRenamed)) Marshal.ReleaseComObject(filterRenamed);
-                if (Marshal.IsComObject(fItems2)) Marshal.ReleaseComObject(fItems2);
+                if (Marshal.IsComObject(filter)) Marshal.ReleaseComObject(filter);
+                if (Marshal.IsComObject(fItems)) Marshal.ReleaseComObject(fItems);
                 util.Cleanup();
                 if (Marshal.IsComObject(util)) Marshal.ReleaseComObject(util);
                 if (Marshal.IsComObject(andrs)) Marshal.ReleaseComObject(andrs);
-                if (Marshal.IsComObject(Cont)) Marshal.ReleaseComObject(Cont);
+                if (Marshal.IsComObject(contentRestr)) Marshal.ReleaseComObject(contentRestr);
                 ConflictRet = InfConflict;
             }
             catch (Exception ex)
@@ -972,21 +970,21 @@ namespace BrivoRio.SyncManager.DublicateManager
         /// of the received value, or be absent when the received item lacks it. For example,
         /// 10:00:00 matches 09:59:59 through 10:00:01. Other classes, and a failure, give null.
         /// </summary>
-        private TableFilter GetFilter(RDOMail oItem, TableFilter filterRenamed)
+        private TableFilter GetFilter(RDOMail oItem, TableFilter filter)
         {
             try
             {
-                if (oItem is null || filterRenamed is null)
+                if (oItem is null || filter is null)
                     throw new ArgumentNullException();
-                RestrictionAnd andrs = (RestrictionAnd)filterRenamed.SetKind(RestrictionKind.RES_AND);
+                RestrictionAnd andrs = (RestrictionAnd)filter.SetKind(RestrictionKind.RES_AND);
                 RestrictionAnd andrs2;
                 RestrictionContent contentRestr;
                 var startTime = default(DateTime);
-                RestrictionProperty proprs, proprs2;
+                RestrictionProperty startLe, startGe;
                 RestrictionNot notrs;
                 RestrictionExist existRestr;
                 var endTime = default(DateTime);
-                RestrictionProperty proprs1, proprs3;
+                RestrictionProperty dueLe, dueGe;
                 RestrictionNot notrs2;
                 RestrictionExist existRestr2;
                 switch (oItem.MessageClass ?? "")
@@ -1020,14 +1018,14 @@ namespace BrivoRio.SyncManager.DublicateManager
                                 if (oItem[oItem.GetIDsFromNames("{00062003-0000-0000-C000-000000000046}", 33028) + 64] != null)
                                 {
                                     startTime = Convert.ToDateTime(oItem[oItem.GetIDsFromNames("{00062003-0000-0000-C000-000000000046}", 33028) + 64]);
-                                    proprs = (RestrictionProperty)andrs2.Add(RestrictionKind.RES_PROPERTY);
-                                    proprs.relop = PropsRelop.RELOP_LE;
-                                    proprs.ulPropTag = oItem.GetIDsFromNames("{00062003-0000-0000-C000-000000000046}", 33028) + 64;
-                                    proprs.lpProp = startTime.AddSeconds(1d);
-                                    proprs2 = (RestrictionProperty)andrs2.Add(RestrictionKind.RES_PROPERTY);
-                                    proprs2.relop = PropsRelop.RELOP_GE;
-                                    proprs2.ulPropTag = oItem.GetIDsFromNames("{00062003-0000-0000-C000-000000000046}", 33028) + 64;
-                                    proprs2.lpProp = startTime.AddSeconds(-1d);
+                                    startLe = (RestrictionProperty)andrs2.Add(RestrictionKind.RES_PROPERTY);
+                                    startLe.relop = PropsRelop.RELOP_LE;
+                                    startLe.ulPropTag = oItem.GetIDsFromNames("{00062003-0000-0000-C000-000000000046}", 33028) + 64;
+                                    startLe.lpProp = startTime.AddSeconds(1d);
+                                    startGe = (RestrictionProperty)andrs2.Add(RestrictionKind.RES_PROPERTY);
+                                    startGe.relop = PropsRelop.RELOP_GE;
+                                    startGe.ulPropTag = oItem.GetIDsFromNames("{00062003-0000-0000-C000-000000000046}", 33028) + 64;
+                                    startGe.lpProp = startTime.AddSeconds(-1d);
                                 }
                                 else
                                 {
@@ -1039,14 +1037,14 @@ namespace BrivoRio.SyncManager.DublicateManager
                                 if (oItem[oItem.GetIDsFromNames("{00062003-0000-0000-C000-000000000046}", 33029) + 64] != null)
                                 {
                                     endTime = Convert.ToDateTime(oItem[oItem.GetIDsFromNames("{00062003-0000-0000-C000-000000000046}", 33029) + 64]);
-                                    proprs1 = (RestrictionProperty)andrs2.Add(RestrictionKind.RES_PROPERTY);
-                                    proprs1.relop = PropsRelop.RELOP_LE;
-                                    proprs1.ulPropTag = oItem.GetIDsFromNames("{00062003-0000-0000-C000-000000000046}", 33029) + 64;
-                                    proprs1.lpProp = endTime.AddSeconds(1d);
-                                    proprs3 = (RestrictionProperty)andrs2.Add(RestrictionKind.RES_PROPERTY);
-                                    proprs3.relop = PropsRelop.RELOP_GE;
-                                    proprs3.ulPropTag = oItem.GetIDsFromNames("{00062003-0000-0000-C000-000000000046}", 33029) + 64;
-                                    proprs3.lpProp = endTime.AddSeconds(-1d);
+                                    dueLe = (RestrictionProperty)andrs2.Add(RestrictionKind.RES_PROPERTY);
+                                    dueLe.relop = PropsRelop.RELOP_LE;
+                                    dueLe.ulPropTag = oItem.GetIDsFromNames("{00062003-0000-0000-C000-000000000046}", 33029) + 64;
+                                    dueLe.lpProp = endTime.AddSeconds(1d);
+                                    dueGe = (RestrictionProperty)andrs2.Add(RestrictionKind.RES_PROPERTY);
+                                    dueGe.relop = PropsRelop.RELOP_GE;
+                                    dueGe.ulPropTag = oItem.GetIDsFromNames("{00062003-0000-0000-C000-000000000046}", 33029) + 64;
+                                    dueGe.lpProp = endTime.AddSeconds(-1d);
                                 }
                                 else
                                 {
@@ -1074,7 +1072,7 @@ namespace BrivoRio.SyncManager.DublicateManager
                 return null;
             }
 
-            return filterRenamed;
+            return filter;
         }
 
         /// <summary>
@@ -1197,7 +1195,7 @@ namespace BrivoRio.SyncManager.DublicateManager
                         {
                         }
 
-                        LeaveItemRet = 3;
+                        LeaveItemRet = (short)EUsrSelection.UsrLeaveExistingItem;
                         return LeaveItemRet;
                     }
                 }
@@ -1206,7 +1204,7 @@ namespace BrivoRio.SyncManager.DublicateManager
                     foreach (var existingItem in foundItemsList)
                     {
                         existingItem.Delete();
-                        LeaveItemRet = 4;
+                        LeaveItemRet = (short)EUsrSelection.UsrLeaveReceivedItem;
                         return LeaveItemRet;
                     }
                 }
@@ -1229,12 +1227,11 @@ namespace BrivoRio.SyncManager.DublicateManager
         private short LeaveItemByDate(RDOMail receivedItem, ICollection<RDOMail> foundItemsList, bool bLeaveOlder = false, string sIdentificator = "")
         {
             short LeaveItemByDateRet = default;
-            short Info = 0;
             try
             {
                 if (receivedItem is null | foundItemsList.Count == 0)
                 {
-                    LeaveItemByDateRet = Info;
+                    LeaveItemByDateRet = InfNoduplicates;
                     return LeaveItemByDateRet;
                 }
 
@@ -1253,7 +1250,7 @@ namespace BrivoRio.SyncManager.DublicateManager
                                 item.Delete();
                             }
 
-                            LeaveItemByDateRet = 7;
+                            LeaveItemByDateRet = (short)EUsrSelection.UsrLeaveOlderItem;
                             return LeaveItemByDateRet;
                         }
                         else if (receivedItem.LastModificationTime < item.LastModificationTime)
@@ -1265,7 +1262,7 @@ namespace BrivoRio.SyncManager.DublicateManager
                             item.Delete();
                         }
 
-                        LeaveItemByDateRet = 8;
+                        LeaveItemByDateRet = (short)EUsrSelection.UsrLeaveNewerItem;
                         return LeaveItemByDateRet;
                     }
                     catch
@@ -1293,21 +1290,21 @@ namespace BrivoRio.SyncManager.DublicateManager
             {
                 if (oBaseItem is null | oItem is null | bLog == false)
                     return;
-                using (var fs = new StreamWriter(DuplicatesManager.PersonalDir + "Lib4Dups.log", true))
+                using (var writer = new StreamWriter(DuplicatesManager.PersonalDir + "Lib4Dups.log", true))
                 {
-                    if (oBaseItem.EntryID != staticLogMergeSBaseID & oItem.EntryID != staticLogMergeSItemID)
+                    if (oBaseItem.EntryID != lastLoggedBaseID & oItem.EntryID != lastLoggedItemID)
                     {
-                        fs.WriteLine("=======================================================");
-                        fs.WriteLine(DateTime.Now.ToString());
-                        fs.WriteLine("Base item = " + oBaseItem.Subject + " ID = " + oBaseItem.EntryID);
-                        fs.WriteLine("Temp item = " + oItem.Subject + " ID = " + oItem.EntryID);
-                        fs.WriteLine("-------------------------------------------------------");
-                        staticLogMergeSBaseID = oBaseItem.EntryID;
-                        staticLogMergeSItemID = oItem.EntryID;
+                        writer.WriteLine("=======================================================");
+                        writer.WriteLine(DateTime.Now.ToString());
+                        writer.WriteLine("Base item = " + oBaseItem.Subject + " ID = " + oBaseItem.EntryID);
+                        writer.WriteLine("Temp item = " + oItem.Subject + " ID = " + oItem.EntryID);
+                        writer.WriteLine("-------------------------------------------------------");
+                        lastLoggedBaseID = oBaseItem.EntryID;
+                        lastLoggedItemID = oItem.EntryID;
                     }
 
                     if (!string.IsNullOrEmpty(sMessage))
-                        fs.WriteLine(sMessage);
+                        writer.WriteLine(sMessage);
                 }
             }
             catch (Exception ex)
@@ -1324,7 +1321,6 @@ namespace BrivoRio.SyncManager.DublicateManager
         {
             bool MergeAttachmentsRet = default;
             bool isFound = default;
-            RDOAttachment receiveAttach;
             try
             {
                 isFound = false;
@@ -1340,9 +1336,8 @@ namespace BrivoRio.SyncManager.DublicateManager
                     return MergeAttachmentsRet;
                 }
 
-                foreach (RDOAttachment currentReceiveAttach in oReceivedItem.Attachments)
+                foreach (RDOAttachment receiveAttach in oReceivedItem.Attachments)
                 {
-                    receiveAttach = currentReceiveAttach;
                     foreach (RDOAttachment oAttach in oBaseItem.Attachments)
                     {
                         if (string.Compare(receiveAttach.FileName, oAttach.FileName, StringComparison.OrdinalIgnoreCase) != 0)
@@ -1377,21 +1372,21 @@ namespace BrivoRio.SyncManager.DublicateManager
         }
 
         /// <summary>
-        /// Appends each category of oOldItem to the base item using the system list separator. The
+        /// Appends each category of oReceivedItem to the base item using the system list separator. The
         /// presence test is a substring search, so "Work" is not added when the base already
         /// contains "Homework".
         /// </summary>
-        private bool MergeCategories(IRDOMail oOldItem, IRDOMail oBaseItem)
+        private bool MergeCategories(IRDOMail oReceivedItem, IRDOMail oBaseItem)
         {
             bool MergeCategoriesRet = default;
             try
             {
                 short catIterator = 0;
-                bool oFoo = false;
+                bool categoriesAdded = false;
                 var listSep = Helper.GetListSep();
-                if (!string.IsNullOrEmpty(oOldItem.Categories))
+                if (!string.IsNullOrEmpty(oReceivedItem.Categories))
                 {
-                    string[] categArray = oOldItem.Categories.Split(new[] { listSep }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] categArray = oReceivedItem.Categories.Split(new[] { listSep }, StringSplitOptions.RemoveEmptyEntries);
                     if (categArray.Length > 0)
                     {
                         catIterator = 0;
@@ -1400,7 +1395,7 @@ namespace BrivoRio.SyncManager.DublicateManager
                             if (oBaseItem.Categories.Contains(categArray[catIterator]) == false)
                             {
                                 oBaseItem.Categories = oBaseItem.Categories + listSep + categArray[catIterator];
-                                oFoo = true;
+                                categoriesAdded = true;
                             }
 
                             catIterator = (short)(catIterator + 1);
@@ -1409,12 +1404,12 @@ namespace BrivoRio.SyncManager.DublicateManager
                     else if (oBaseItem.Categories.Contains(categArray[catIterator]) == false)
                     {
                         oBaseItem.Categories = oBaseItem.Categories + listSep + categArray[catIterator];
-                        oFoo = true;
+                        categoriesAdded = true;
                     }
                 }
 
-                if (oFoo)
-                    LogMerge(oBaseItem, oOldItem, DuplicatesManager.DebugMode, "Merged Categories");
+                if (categoriesAdded)
+                    LogMerge(oBaseItem, oReceivedItem, DuplicatesManager.DebugMode, "Merged Categories");
                 MergeCategoriesRet = true;
             }
             catch (Exception ex)
