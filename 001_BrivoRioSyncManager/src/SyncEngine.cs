@@ -3,7 +3,6 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using BrivoRio.SyncManager.Model;
 using BrivoRio.SyncManager.Providers.Base;
-using SyncDirection = Microsoft.Synchronization.SyncDirectionOrder;
 using SyncFolder = BrivoRio.SyncManager.Model.SyncFolder;
 using BrivoRio.SyncManager.Providers.Google.Tasks;
 using BrivoRio.SyncManager.Providers.Outlook;
@@ -89,7 +88,7 @@ namespace BrivoRio.SyncManager
 		/// <value>
 		/// The synchronization direction.
 		/// </value>
-		public SyncDirection SyncDirection { get; set; }
+		public SyncDirectionOrder SyncDirection { get; set; }
 
 		/// <summary>
 		/// Gets or sets the total number of changes changes.
@@ -105,7 +104,7 @@ namespace BrivoRio.SyncManager
 
         public SyncEngine(string fsRoot)
         {
-            SyncDirection = SyncDirection.DownloadAndUpload;
+            SyncDirection = SyncDirectionOrder.DownloadAndUpload;
             storageFactory = new SQLiteStorageFactory(fsRoot);
         }
 
@@ -263,7 +262,7 @@ namespace BrivoRio.SyncManager
 		protected virtual void OnError(string message)
 		{
 			if (this.Error != null)
-				this.Error(this, new SyncErrorEventArgs(this.LocalFolder.Id.ToString(), message));
+				this.Error(this, new SyncErrorEventArgs(this.LocalFolder.Id, message));
 		}
 
 		/// <summary>

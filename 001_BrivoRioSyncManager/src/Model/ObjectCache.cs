@@ -83,7 +83,7 @@ namespace BrivoRio.SyncManager.Model
             {
                 // TryGetValue throws on a null id; the out value must still be assigned before
                 // returning.
-                item = null as T;
+                item = null;
                 return false;
             }
             finally

@@ -372,62 +372,62 @@ namespace BrivoRio.SyncManager.Providers.Base
         public virtual void MergeSyncId(SyncId winningId, SyncId losingId, SyncVersion losingVersion,
             out SyncItem destinationItem)
         {
-            ItemMetadata outFindItemMetadataById = Metadata.FindItemMetadataById(losingId);
-            ItemMetadata winningFindItemMetadataById = Metadata.FindItemMetadataById(winningId);
+            ItemMetadata losingItemMeta = Metadata.FindItemMetadataById(losingId);
+            ItemMetadata winningItemMeta = Metadata.FindItemMetadataById(winningId);
             // Neither id is known locally, so there is nothing to merge into.
-            if (outFindItemMetadataById == null && winningFindItemMetadataById == null)
+            if (losingItemMeta == null && winningItemMeta == null)
             {
                 throw new ArgumentException("Invalid Id", "losingId");
             }
             // Only the winner exists locally. A tombstone for the losing id is recorded so the
             // loser is not sent back as a new item, and the local winner item is returned.
-            if (outFindItemMetadataById == null)
+            if (losingItemMeta == null)
             {
                 destinationItem = GetSyncItemInternal(winningId);
-                outFindItemMetadataById = Metadata.CreateItemMetadata(losingId, losingVersion);
-                outFindItemMetadataById.MarkAsDeleted(losingVersion);
-                outFindItemMetadataById.SetMergeWinnerIdOnDeletedItem(winningId);
-                SaveItemMetadata(outFindItemMetadataById, losingVersion);
+                losingItemMeta = Metadata.CreateItemMetadata(losingId, losingVersion);
+                losingItemMeta.MarkAsDeleted(losingVersion);
+                losingItemMeta.SetMergeWinnerIdOnDeletedItem(winningId);
+                SaveItemMetadata(losingItemMeta, losingVersion);
                 return;
             }
             else
             {
-                bool flag = false;
+                bool losingItemMetaChanged = false;
                 destinationItem = GetSyncItemInternal(losingId);
                 SyncId storedWinningId = null;
                 // A losing id that is already deleted may already point at a winner. That earlier
                 // winner decides what happens below.
-                if (outFindItemMetadataById.IsDeleted)
+                if (losingItemMeta.IsDeleted)
                 {
-                    storedWinningId = outFindItemMetadataById.GetMergeWinnerId();
+                    storedWinningId = losingItemMeta.GetMergeWinnerId();
                 }
-                if (!outFindItemMetadataById.IsDeleted)
+                if (!losingItemMeta.IsDeleted)
                 {
-                    PrepareItemForDeletion(outFindItemMetadataById, losingVersion, true);
-                    flag = true;
+                    PrepareItemForDeletion(losingItemMeta, losingVersion, true);
+                    losingItemMetaChanged = true;
                 }
                 if (storedWinningId == null)
                 {
-                    outFindItemMetadataById.SetMergeWinnerIdOnDeletedItem(winningId);
-                    flag = true;
+                    losingItemMeta.SetMergeWinnerIdOnDeletedItem(winningId);
+                    losingItemMetaChanged = true;
                 }
                 // The losing metadata is saved only if it was actually changed.
-                if (flag)
+                if (losingItemMetaChanged)
                 {
-                    SaveItemMetadata(outFindItemMetadataById, losingVersion);
+                    SaveItemMetadata(losingItemMeta, losingVersion);
                 }
-                SyncVersion version2 = CreateSyncVersion();
-                if (winningFindItemMetadataById == null)
+                SyncVersion winningVersion = CreateSyncVersion();
+                if (winningItemMeta == null)
                 {
-                    winningFindItemMetadataById = Metadata.CreateItemMetadata(winningId, version2);
+                    winningItemMeta = Metadata.CreateItemMetadata(winningId, winningVersion);
                     // A new winning entry takes over the loser's provider id. That works only
                     // because the loser's ID field was replaced above.
-                    winningFindItemMetadataById.SetCustomField("ID", destinationItem.ProviderId);
+                    winningItemMeta.SetCustomField("ID", destinationItem.ProviderId);
                 }
                 // No earlier merge winner, so the new winning id simply becomes live.
                 if (storedWinningId == null)
                 {
-                    SaveItemMetadata(winningFindItemMetadataById, version2);
+                    SaveItemMetadata(winningItemMeta, winningVersion);
                     return;
                 }
                 // A loser already merged into another id gives a chain. The higher new winner is
@@ -435,9 +435,9 @@ namespace BrivoRio.SyncManager.Providers.Base
                 // path ends at the lowest id. Any other ordering is refused.
                 if (winningId > storedWinningId)
                 {
-                    PrepareItemForDeletion(winningFindItemMetadataById, losingVersion, true);
-                    winningFindItemMetadataById.SetMergeWinnerIdOnDeletedItem(storedWinningId);
-                    SaveItemMetadata(winningFindItemMetadataById, losingVersion);
+                    PrepareItemForDeletion(winningItemMeta, losingVersion, true);
+                    winningItemMeta.SetMergeWinnerIdOnDeletedItem(storedWinningId);
+                    SaveItemMetadata(winningItemMeta, losingVersion);
                     return;
                 }
                 throw new InvalidOperationException(
@@ -597,14 +597,14 @@ namespace BrivoRio.SyncManager.Providers.Base
         {
             // A failed Process... call falls through to break with no notification. It is not
             // reported as an error.
-            string text;
+            string itemInfo;
             SyncItem item;
             switch (saveChangeAction)
             {
                 case SaveChangeAction.Create:
-                    if (ProcessItemCreate(change, context, out text, out item))
+                    if (ProcessItemCreate(change, context, out itemInfo, out item))
                     {
-                        OnChangeApplied(new ChangeAppliedEventArgs(text, SaveChangeAction.Create));
+                        OnChangeApplied(new ChangeAppliedEventArgs(itemInfo, SaveChangeAction.Create));
                         return;
                     }
                     break;
@@ -612,31 +612,31 @@ namespace BrivoRio.SyncManager.Providers.Base
                 // content is not touched.
                 case SaveChangeAction.UpdateVersionOnly:
                     {
-                        ItemMetadata outFindItemMetadataById = Metadata.FindItemMetadataById(change.ItemId);
-                        SaveItemMetadata(outFindItemMetadataById, change.ChangeVersion);
+                        ItemMetadata itemMeta = Metadata.FindItemMetadataById(change.ItemId);
+                        SaveItemMetadata(itemMeta, change.ChangeVersion);
                         OnChangeApplied(new ChangeAppliedEventArgs("UpdateVersionOnly",
                             SaveChangeAction.UpdateVersionOnly));
                         return;
                     }
                 case SaveChangeAction.UpdateVersionAndData:
-                    if (ProcessItemUpdate(change, context, out text))
+                    if (ProcessItemUpdate(change, context, out itemInfo))
                     {
-                        OnChangeApplied(new ChangeAppliedEventArgs(text, saveChangeAction));
+                        OnChangeApplied(new ChangeAppliedEventArgs(itemInfo, saveChangeAction));
                         return;
                     }
                     break;
                 case SaveChangeAction.DeleteAndStoreTombstone:
-                    if (ProcessItemDelete(change, context, out text))
+                    if (ProcessItemDelete(change, context, out itemInfo))
                     {
-                        OnChangeApplied(new ChangeAppliedEventArgs(text, saveChangeAction));
+                        OnChangeApplied(new ChangeAppliedEventArgs(itemInfo, saveChangeAction));
                         return;
                     }
                     break;
                 case SaveChangeAction.DeleteAndRemoveTombstone:
                     // The trailing true asks the derived delete to remove the tombstone as well.
-                    if (ProcessItemDelete(change, context, out text, true))
+                    if (ProcessItemDelete(change, context, out itemInfo, true))
                     {
-                        OnChangeApplied(new ChangeAppliedEventArgs(text, saveChangeAction));
+                        OnChangeApplied(new ChangeAppliedEventArgs(itemInfo, saveChangeAction));
                         return;
                     }
                     break;
@@ -645,13 +645,13 @@ namespace BrivoRio.SyncManager.Providers.Base
                     {
                         // Whichever side did not win is the loser: the incoming item id, or the
                         // conflicting local id when the incoming id is the winner.
-                        SyncId syncId = context.WinnerChange.ItemId;
-                        SyncId syncId2 = syncId == change.ItemId ? context.ConflictingItemId : change.ItemId;
-                        var item2 = (SyncItem)context.ChangeData;
-                        MergeSyncId(syncId, syncId2, change.ChangeVersion, out item);
-                        if (ProcessItemMerge(item, item2, out text))
+                        SyncId winningId = context.WinnerChange.ItemId;
+                        SyncId losingId = winningId == change.ItemId ? context.ConflictingItemId : change.ItemId;
+                        var sourceItem = (SyncItem)context.ChangeData;
+                        MergeSyncId(winningId, losingId, change.ChangeVersion, out item);
+                        if (ProcessItemMerge(item, sourceItem, out itemInfo))
                         {
-                            OnChangeApplied(new ChangeAppliedEventArgs(text, saveChangeAction));
+                            OnChangeApplied(new ChangeAppliedEventArgs(itemInfo, saveChangeAction));
                             return;
                         }
                         break;
@@ -699,20 +699,20 @@ namespace BrivoRio.SyncManager.Providers.Base
         /// </summary>
         public virtual bool TryGetDestinationVersion(ItemChange sourceChange, out ItemChange destinationVersion)
         {
-            ItemMetadata outFindItemMetadataByGlobalId = Metadata.FindItemMetadataById(sourceChange.ItemId);
+            ItemMetadata itemMeta = Metadata.FindItemMetadataById(sourceChange.ItemId);
             ChangeKind kind = ChangeKind.Update;
-            if (outFindItemMetadataByGlobalId == null)
+            if (itemMeta == null)
             {
                 destinationVersion = null;
                 return false;
             }
-            if (outFindItemMetadataByGlobalId.IsDeleted)
+            if (itemMeta.IsDeleted)
             {
                 kind = ChangeKind.Deleted;
             }
             destinationVersion = new ItemChange(IdFormats, ReplicaId, sourceChange.ItemId, kind,
-                outFindItemMetadataByGlobalId.CreationVersion,
-                outFindItemMetadataByGlobalId.ChangeVersion);
+                itemMeta.CreationVersion,
+                itemMeta.ChangeVersion);
             return true;
         }
 
@@ -818,14 +818,14 @@ namespace BrivoRio.SyncManager.Providers.Base
                     {
                         using (currentItem)
                         {
-                            ItemMetadata outFindItemMetadataByProviderId =
+                            ItemMetadata itemMeta =
                                 Metadata.FindItemMetadataByUniqueIndexedField("ID", currentItem.ProviderId);
                             // Items are matched by provider id, not by sync id. New items seen
                             // during a local download, or hidden ones, become Ghost. Ghost has no
                             // case below, so those items are never recorded and never reported
                             // live.
                             ChangeKind changeType =
-                                outFindItemMetadataByProviderId != null
+                                itemMeta != null
                                     ? ChangeKind.Update
                                     : (LocalDownload || currentItem.IsHidden)
                                         ? ChangeKind.Ghost
@@ -833,33 +833,33 @@ namespace BrivoRio.SyncManager.Providers.Base
                             switch (changeType)
                             {
                                 case ChangeKind.UnknownItem:
-                                    outFindItemMetadataByProviderId =
+                                    itemMeta =
                                         Metadata.CreateItemMetadata(new SyncId(Guid.NewGuid()), newSyncVersion);
                                     Log.Debug(
                                         "New item found. Assigned new version '{0}' to item [Subject = '{1}'. Id = '{2}']",
                                         newSyncVersion.ToString(), currentItem.Subject,
-                                        outFindItemMetadataByProviderId.GlobalId);
-                                    StoreItemMetadata(outFindItemMetadataByProviderId, currentItem, newSyncVersion);
+                                        itemMeta.GlobalId);
+                                    StoreItemMetadata(itemMeta, currentItem, newSyncVersion);
                                     addedItemCount++;
                                     break;
                                 case ChangeKind.Update:
-                                    if (currentItem.IsUpdated(outFindItemMetadataByProviderId))
+                                    if (currentItem.IsUpdated(itemMeta))
                                     {
                                         Log.Debug(
                                             "Found changed item [Subject = '{0}'. Id = '{1}']. New version = '{2}'",
-                                            currentItem.Subject, outFindItemMetadataByProviderId.GlobalId,
+                                            currentItem.Subject, itemMeta.GlobalId,
                                             newSyncVersion.ToString());
                                         // A changed item is not reported live here. Storing its
                                         // metadata with the new version is assumed to count as
                                         // reporting it; otherwise it would also be listed among
                                         // the deletions.
-                                        StoreItemMetadata(outFindItemMetadataByProviderId, currentItem, newSyncVersion);
+                                        StoreItemMetadata(itemMeta, currentItem, newSyncVersion);
                                         updatedItemCount++;
                                     }
                                     else
                                     {
                                         unchangedItemCount++;
-                                        Metadata.DeleteDetector.ReportLiveItemById(outFindItemMetadataByProviderId.GlobalId);
+                                        Metadata.DeleteDetector.ReportLiveItemById(itemMeta.GlobalId);
                                     }
                                     break;
                             }
@@ -907,18 +907,14 @@ namespace BrivoRio.SyncManager.Providers.Base
         /// </summary>
         private ReplicaMetadata InitReplica()
         {
-            var firstField = new FieldSchema("ID", typeof(string), 256);
-            var secondField = new FieldSchema("HASH", typeof(string), 256);
             var fieldSchemas = new List<FieldSchema>
                                {
-                                   firstField,
-                                   secondField
+                                   new FieldSchema("ID", typeof(string), 256),
+                                   new FieldSchema("HASH", typeof(string), 256)
                                };
-            string[] fields = new[] {"ID"};
-            IndexSchema firstIndex = new IndexSchema(fields, true);
             var indexSchemas = new List<IndexSchema>
                                {
-                                   firstIndex
+                                   new IndexSchema(new[] {"ID"}, true)
                                };
             return MetaStore.InitializeReplicaMetadata(IdFormats, ReplicaId, fieldSchemas, indexSchemas);
         }

@@ -140,18 +140,18 @@ namespace BrivoRio.SyncManager.Providers.Outlook
                 {
                     duplicatesManager = new BrivoRio.SyncManager.DublicateManager.DuplicatesManager();
 
-                    RDOSession mOlSession = Folder.Session;
-                    RDOFolder inFolder = mOlSession.GetDefaultFolder(rdoDefaultFolders.olFolderDrafts);
+                    RDOSession session = Folder.Session;
+                    RDOFolder draftsFolder = session.GetDefaultFolder(rdoDefaultFolders.olFolderDrafts);
                     BrivoRio.SyncManager.DublicateManager.FTLocalization localization = new BrivoRio.SyncManager.DublicateManager.FTLocalization
                     {
                         BackupFolderName = "Backup",
                         ConflictsFolderName = "Conflicts",
                         DuplicateIssuesName = "Duplicate Issues"
                     };
-                    duplicatesManager.LogOn(mOlSession,
+                    duplicatesManager.LogOn(session,
                         "bravebex.synchronizer",
                         string.Empty,
-                        inFolder,
+                        draftsFolder,
                         true,
                         localization);
                 }
@@ -288,7 +288,7 @@ namespace BrivoRio.SyncManager.Providers.Outlook
             short resultCode = DuplicatesManager.ProceedDuplicates(remoteItem.RdoItem, new List<RDOMail> { localItem.RdoItem }, BrivoRio.SyncManager.DublicateManager.EUsrSelection.UsrMergeItems, "");
             // Only result codes 1 and 2 count as success. Any other value, including zero or a
             // negative one, throws with the code in the message.
-            if (resultCode != 1 && resultCode != 2)
+            if (resultCode != 1 && resultCode != (short)BrivoRio.SyncManager.DublicateManager.EUsrSelection.UsrMergeItems)
             {
                 throw new Exception(string.Format("Merging failed ({0})", resultCode));
             }

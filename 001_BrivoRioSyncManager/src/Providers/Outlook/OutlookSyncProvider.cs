@@ -9,6 +9,7 @@ using NLog;
 using BrivoRio.SyncManager.Model;
 using BrivoRio.SyncManager.Providers.Base;
 using JaldaRel.Sync2.Backup;
+using JaldaRel.Utils;
 
 namespace BrivoRio.SyncManager.Providers.Outlook
 {
@@ -49,8 +50,8 @@ namespace BrivoRio.SyncManager.Providers.Outlook
       if (!LocalDownload)
         return;
 
-      // 1033 is passed as a fixed locale id to the backup manager.
-      BackupManager.Instance.BackupFolder(Folder.EntryId, Folder.StoreId, changedItems, 1033);
+      // English is passed as a fixed language to the backup manager.
+      BackupManager.Instance.BackupFolder(Folder.EntryId, Folder.StoreId, changedItems, (int)Language.LangCodes.EN);
     }
 
     protected override IEnumerator<SyncItem> GetLocalItemsEnumerator()

@@ -66,16 +66,16 @@ namespace BrivoRio.SyncManager.Providers.Outlook
 
     public override void CopyTo(SyncItem item)
     {
-      var outlook     = item as SyncRawItem;
-      if (outlook == null)
+      var target     = item as SyncRawItem;
+      if (target == null)
         throw new ArgumentException();
 
-      RdoItem.CopyTo(outlook.RdoItem);
+      RdoItem.CopyTo(target.RdoItem);
       // Reset after the copy, and on this item rather than the target.
       RdoItem[PR_RTF_IN_SYNC]   = false;
 
       // The read and sent state of this item is set on the copy target.
-      SetItemFlags(outlook.RdoItem, Flags);
+      SetItemFlags(target.RdoItem, Flags);
     }
 
     public override void Save()

@@ -104,7 +104,7 @@ namespace BrivoRio.SyncManager.Providers.Google.Tasks
         {
             public static TResult ExecuteAction<TResult>(Func<TResult> action)
             {
-                GoogleApiRequestException inner = null;
+                GoogleApiRequestException lastError = null;
                 var secDelays = new[] { 1, 4, 10 };
                 for (int i = 0; i < 3; i++)
                 {
@@ -114,11 +114,11 @@ namespace BrivoRio.SyncManager.Providers.Google.Tasks
                     }
                     catch (GoogleApiRequestException e)
                     {
-                        inner = e;
+                        lastError = e;
                         Thread.Sleep(TimeSpan.FromSeconds(secDelays[i]));
                     }
                 }
-                throw inner;
+                throw lastError;
             }
 
             public static void ExecuteAction(Action action)
@@ -250,18 +250,18 @@ namespace BrivoRio.SyncManager.Providers.Google.Tasks
         public IEnumerable<SyncItem> FetchTasks()
         {
             Log.Debug("Fetching task list '{0}' items", taskListId);
-            var taskList = Service.Tasks.List(taskListId);
+            var listRequest = Service.Tasks.List(taskListId);
             // Deleted tasks are excluded, while hidden and completed tasks are included.
-            taskList.ShowDeleted = false;
-            taskList.ShowHidden = true;
-            taskList.ShowCompleted = true;
+            listRequest.ShowDeleted = false;
+            listRequest.ShowHidden = true;
+            listRequest.ShowCompleted = true;
 
             global::Google.Apis.Tasks.v1.Data.Tasks tasks = null;
             do
             {
                 try
                 {
-                    tasks = RetryAgent.ExecuteAction(() => taskList.Fetch());
+                    tasks = RetryAgent.ExecuteAction(() => listRequest.Fetch());
                 }
                 catch (Exception e)
                 {
@@ -273,13 +273,13 @@ namespace BrivoRio.SyncManager.Providers.Google.Tasks
                     // Tasks with no title, due date or notes are skipped and not cached.
                     foreach (var task in tasks.Items.Where(t => !IsEmptyTask(t)))
                     {
-                        var t = new SyncTaskItem(task);
-                        this.taskCache.AddOrUpdate(task.Id, t);
-                        yield return t;
+                        var taskItem = new SyncTaskItem(task);
+                        this.taskCache.AddOrUpdate(task.Id, taskItem);
+                        yield return taskItem;
                     }
                     // Carries the page token forward. The loop ends when the token is empty or a
                     // page comes back without items.
-                    taskList.PageToken = tasks.NextPageToken;
+                    listRequest.PageToken = tasks.NextPageToken;
                 }
                 else
                     break;

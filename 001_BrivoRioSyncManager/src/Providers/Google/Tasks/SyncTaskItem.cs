@@ -86,23 +86,23 @@ namespace BrivoRio.SyncManager.Providers.Google.Tasks
 
     public override void CopyTo(SyncItem item)
     {
-      var outlook = item as SyncRawItem;
+      var rawItem = item as SyncRawItem;
 
-      if (outlook == null)
+      if (rawItem == null)
         throw new ArgumentException("Item should be SyncRawItem");
 
-      var task = outlook.RdoItem as Redemption.RDOTaskItem;
+      var rdoTask = rawItem.RdoItem as Redemption.RDOTaskItem;
 
-      if (task == null)
+      if (rdoTask == null)
         throw new ArgumentException("RDOTaskItem expected", "item");
 
-      task.Subject = Subject;
-      task.Body = Body;
+      rdoTask.Subject = Subject;
+      rdoTask.Body = Body;
       // A missing date is written as NullDate instead of being left at its old value, so clearing
       // a due date propagates.
-      task.DueDate = DueDate.HasValue ? DueDate.Value : NullDate;
-      task.Complete = IsCompleted;
-      task.DateCompleted = Completed.HasValue ? Completed.Value : NullDate;
+      rdoTask.DueDate = DueDate.HasValue ? DueDate.Value : NullDate;
+      rdoTask.Complete = IsCompleted;
+      rdoTask.DateCompleted = Completed.HasValue ? Completed.Value : NullDate;
 
     }
 
