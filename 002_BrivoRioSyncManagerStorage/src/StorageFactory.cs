@@ -79,6 +79,6 @@ namespace BrivoRio.SyncManager.Storage
 
         protected string BaseDir { get; set; }
 
-        protected abstract IKeyValueStorage _OpenKeyValueStorage(string table, string connectionString);
+        protected abstract IKeyValueStorage _OpenKeyValueStorage(string table, string dataPath);
     }
 }

@@ -62,14 +62,14 @@ namespace BrivoRio.SyncManager.Storage.SQLite
                     command.CommandText = @"SELECT [value] FROM [kv] WHERE id = @ID;";
                     command.Parameters.AddWithValue("@ID", id);
 
-                    var obj = command.ExecuteScalar();
+                    var result = command.ExecuteScalar();
                     
                     // No matching row gives null; the value column is NOT NULL, so DBNull is
                     // handled only as a second guard.
-                    if (obj == null || obj == DBNull.Value)
+                    if (result == null || result == DBNull.Value)
                         return false;
                     
-                    value = (string)obj;
+                    value = (string)result;
                 }
             }
             return true;
@@ -226,9 +226,9 @@ CREATE UNIQUE INDEX IF NOT EXISTS [idx_kv] ON [kv](
         /// <summary>
         /// The table name is ignored; every storage uses the fixed table kv in its own file.
         /// </summary>
-        public static SQLiteKeyValueStorage GetStorage(string table, string connectionString)
+        public static SQLiteKeyValueStorage GetStorage(string table, string dataPath)
         {
-            return new SQLiteKeyValueStorage(connectionString);
+            return new SQLiteKeyValueStorage(dataPath);
         }
     }
 }

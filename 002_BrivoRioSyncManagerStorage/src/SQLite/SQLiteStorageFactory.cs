@@ -23,15 +23,15 @@ namespace BrivoRio.SyncManager.Storage.SQLite
         /// Opens table by name.
         /// </summary>
         /// <param name="table"></param>
-        /// <param name="connectionString"></param>
+        /// <param name="dataPath"></param>
         /// <returns></returns>
-        protected override IKeyValueStorage _OpenKeyValueStorage(string table, string connectionString)
+        protected override IKeyValueStorage _OpenKeyValueStorage(string table, string dataPath)
         {
             // Failures while opening or creating the database are logged here and then rethrown
             // unchanged to the caller.
             try
             {
-                return SQLiteKeyValueStorage.GetStorage(table, connectionString);
+                return SQLiteKeyValueStorage.GetStorage(table, dataPath);
             }
             catch (Exception ex)
             {
