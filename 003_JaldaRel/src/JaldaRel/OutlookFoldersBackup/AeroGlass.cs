@@ -34,7 +34,7 @@ namespace JaldaRel.OutlookFoldersBackup
       static extern void DwmExtendFrameIntoClientArea(IntPtr hWnd, ref Margins margin);
 
       [DllImport("user32.dll", ExactSpelling = true, SetLastError = true)]
-      static extern IntPtr GetDC(IntPtr hdc);
+      static extern IntPtr GetDC(IntPtr hWnd);
       [DllImport("gdi32.dll", ExactSpelling = true, SetLastError = true)]
       static extern int SaveDC(IntPtr hdc);
       [DllImport("gdi32.dll", ExactSpelling = true, SetLastError = true)]
@@ -99,9 +99,9 @@ namespace JaldaRel.OutlookFoldersBackup
         dib.bmiHeader.biWidth = winRect.right - winRect.left;
         dib.bmiHeader.biPlanes = 1;
         dib.bmiHeader.biSize = Marshal.SizeOf(typeof(BITMAPINFOHEADER));
-        // DT_SINGLELINE is 0x20, which is 32, giving 32 bits per pixel. A new DIB section is
-        // zero-filled, so every pixel is black with alpha 0, which the glass shows through.
-        dib.bmiHeader.biBitCount = DT_SINGLELINE;
+        // 32 bits per pixel. A new DIB section is zero-filled, so every pixel is black with alpha 0,
+        // which the glass shows through.
+        dib.bmiHeader.biBitCount = 32;
         dib.bmiHeader.biCompression = BI_RGB;
 
         // SaveDC returns 0 on failure, and in that case nothing is drawn.
@@ -163,7 +163,7 @@ namespace JaldaRel.OutlookFoldersBackup
         dib.bmiHeader.biWidth = wndrct.right - wndrct.left;
         dib.bmiHeader.biPlanes = 1;
         dib.bmiHeader.biSize = Marshal.SizeOf(typeof(BITMAPINFOHEADER));
-        dib.bmiHeader.biBitCount = DT_SINGLELINE;
+        dib.bmiHeader.biBitCount = 32;
         dib.bmiHeader.biCompression = BI_RGB;
 
         if (SaveDC(hdcmem) != 0)

@@ -27,10 +27,10 @@ namespace JaldaRel.OutlookFoldersBackup
     /// Returns false when glass cannot be shown, which is before Vista or when any monitor is not
     /// at 32 bits per pixel. Call once per form, because each call adds another Paint handler.
     /// </summary>
-    public bool Show(Form ParentForm)
+    public bool Show(Form parentForm)
     {
       // Set first, so the toolbar drags its form even without glass.
-      _parentForm = ParentForm;
+      _parentForm = parentForm;
 
       // aero glass is available starting from Vista
       if (Environment.OSVersion.Version.Major < 6)
@@ -104,9 +104,9 @@ namespace JaldaRel.OutlookFoldersBackup
 
         // Delta since the last move, e.g. start (100,100) and now (105,98) moves the form by
         // (+5,-2).
-        var pos = new Point(Control.MousePosition.X - _startPoint.X, Control.MousePosition.Y - _startPoint.Y);
+        var delta = new Point(Control.MousePosition.X - _startPoint.X, Control.MousePosition.Y - _startPoint.Y);
 
-        _parentForm.Location = new Point(_parentForm.Location.X + pos.X, _parentForm.Location.Y + pos.Y);
+        _parentForm.Location = new Point(_parentForm.Location.X + delta.X, _parentForm.Location.Y + delta.Y);
         // Resetting the start point keeps each delta incremental.
         _startPoint = Control.MousePosition;
       }

@@ -39,7 +39,7 @@ namespace JaldaRel.OutlookFoldersBackup
                             byte[] buf = new byte[length];
                             // A short body is logged and skipped. The next length is then read
                             // from wherever the stream stopped.
-                            if (length != fs.Read(buf, 0, (int)length))
+                            if (length != fs.Read(buf, 0, length))
                             {
                                 Logs.Log("OFB.jr file is corrupted");
                                 continue;

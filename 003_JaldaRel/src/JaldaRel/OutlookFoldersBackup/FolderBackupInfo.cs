@@ -64,8 +64,7 @@ namespace JaldaRel.OutlookFoldersBackup
                     XmlSerializer serializer = new XmlSerializer(this.GetType());
                     serializer.Serialize(writer, this);
                 }
-                string content = Encoding.Unicode.GetString(memStream.ToArray());
-                return content;
+                return Encoding.Unicode.GetString(memStream.ToArray());
             }
         }
 
@@ -74,8 +73,7 @@ namespace JaldaRel.OutlookFoldersBackup
             using (var memStream = new MemoryStream(Encoding.Unicode.GetBytes(Xml)))
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(FolderBackupInfo));
-                FolderBackupInfo result = (FolderBackupInfo)serializer.Deserialize(memStream);
-                return result;
+                return (FolderBackupInfo)serializer.Deserialize(memStream);
             }
         }
 

@@ -175,23 +175,23 @@ namespace JaldaRel.OutlookFoldersBackup
 
                 // The first path segment is dropped. For \Mailbox\Inbox\Work the split gives
                 // Mailbox, Inbox and Work, and the shown text is Inbox\Work.
-                string TempString = string.Join("\\", split, 1, split.Length - 1);
+                string folderPath = string.Join("\\", split, 1, split.Length - 1);
                 
 
-                var ListItem = RestoreListView.Items.Add(TempString);
+                var ListItem = RestoreListView.Items.Add(folderPath);
                 ListItem.SubItems.Add(BackupFolder.BackupCreationTime.ToLocalTime().ToString());
                 var MB = BackupFolder.PSTFileInfo.Length / 1024.0 / 1024.0;
                 // Above 1 MB the size is shown as a whole number, and below it with one decimal.
                 // 3,145,728 bytes gives "3 MB" and 524,288 bytes gives "0.5 MB".
                 ListItem.SubItems.Add(string.Format("{0} MB", MB > 1 ? MB.ToString("0") : MB.ToString("0.0")));
                 ListItem.SubItems.Add(BackupFolder.ItemsCount.ToString());
-                ListItem.ToolTipText = TempString;
+                ListItem.ToolTipText = folderPath;
                 ListItem.Tag = BackupFolder;
                 ListItem.Group = GetGroup(BackupFolder);
                 // The new placeholder takes the group of the item just added, so it shows under
                 // that group rather than in the default group.
-                var di = RestoreListView.Items.Add(Language.GetText(this.Name, "searching"));
-                di.Group = ListItem.Group;
+                var placeholder = RestoreListView.Items.Add(Language.GetText(this.Name, "searching"));
+                placeholder.Group = ListItem.Group;
                 
             }
 
@@ -505,9 +505,9 @@ namespace JaldaRel.OutlookFoldersBackup
                         MessageBoxIcon.Information);
                     return;
                 }
-                var fi = RestoreListView.SelectedItems[0].Tag as FolderBackupInfo;
+                var backupInfo = RestoreListView.SelectedItems[0].Tag as FolderBackupInfo;
                 // With /select, Explorer opens the containing folder with the file highlighted.
-                System.Diagnostics.Process.Start("explorer.exe", string.Format("/select, {0}", fi.PSTFileInfo.FullName));
+                System.Diagnostics.Process.Start("explorer.exe", string.Format("/select, {0}", backupInfo.PSTFileInfo.FullName));
             }
             catch (Exception e1)
             {
@@ -531,11 +531,11 @@ namespace JaldaRel.OutlookFoldersBackup
                     return;
                 }
 
-                var fi = RestoreListView.SelectedItems[0].Tag as FolderBackupInfo;
+                var backupInfo = RestoreListView.SelectedItems[0].Tag as FolderBackupInfo;
 
                 if (OnOpenPST != null)
                 {
-                    OnOpenPST(fi.PSTFileInfo.FullName);
+                    OnOpenPST(backupInfo.PSTFileInfo.FullName);
                 }
 
                 WindowState = FormWindowState.Minimized;
@@ -544,7 +544,7 @@ namespace JaldaRel.OutlookFoldersBackup
                 try
                 {
                     dynamic app = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
-                    app.ActiveExplorer.CurrentFolder = app.Session.GetFolderFromID(fi.RemoteFolderID);
+                    app.ActiveExplorer.CurrentFolder = app.Session.GetFolderFromID(backupInfo.RemoteFolderID);
                 }
                 catch (Exception e1)
                 {
@@ -626,9 +626,9 @@ namespace JaldaRel.OutlookFoldersBackup
             // the same day.
             int days = ((int)dt.DayOfWeek);
 
-            var last = DateTime.Now.Subtract(TimeSpan.FromDays(days));
+            var weekStart = DateTime.Now.Subtract(TimeSpan.FromDays(days));
 
-            return new DateTime(last.Year, last.Month, last.Day, 0, 0, 0, 0);
+            return new DateTime(weekStart.Year, weekStart.Month, weekStart.Day, 0, 0, 0, 0);
         }
 
 

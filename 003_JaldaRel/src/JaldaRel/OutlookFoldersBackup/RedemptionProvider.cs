@@ -139,17 +139,17 @@ namespace JaldaRel.OutlookFoldersBackup {
         internal int ItemTypeToFolderType(int ItemType) {
             switch (ItemType) {
                 case 0:
-                    return 6;
+                    return (int)Interop.Redemption.rdoDefaultFolders.olFolderInbox;
                 case 1:
-                    return 9;
+                    return (int)Interop.Redemption.rdoDefaultFolders.olFolderCalendar;
                 case 2:
-                    return 10;
+                    return (int)Interop.Redemption.rdoDefaultFolders.olFolderContacts;
                 case 3:
-                    return 13;
+                    return (int)Interop.Redemption.rdoDefaultFolders.olFolderTasks;
                 case 4:
-                    return 11;
+                    return (int)Interop.Redemption.rdoDefaultFolders.olFolderJournal;
                 case 5:
-                    return 12;
+                    return (int)Interop.Redemption.rdoDefaultFolders.olFolderNotes;
                 default:
                     return 0;
             }
@@ -189,8 +189,8 @@ namespace JaldaRel.OutlookFoldersBackup {
             bool res = true;
             try {
                 string entryID = LocalFolder.EntryID;
-                foreach (Interop.Redemption.IRDOStore item in this._rdoSession.Stores) {
-                    if (item.IPMRootFolder.EntryID == entryID) {
+                foreach (Interop.Redemption.IRDOStore store in this._rdoSession.Stores) {
+                    if (store.IPMRootFolder.EntryID == entryID) {
                         res = false;
                         break;
                     }
@@ -210,7 +210,7 @@ namespace JaldaRel.OutlookFoldersBackup {
         /// store is always detached, even on failure.
         /// </summary>
         public void SaveFolderToPST(Interop.Redemption.IRDOFolder LocalFolder, FolderBackupInfo BackupInfo) {
-            Interop.Redemption.RDOPstStore PST = (Interop.Redemption.RDOPstStore)this._rdoSession.Stores.AddPSTStore(BackupInfo.PSTFileInfo.FullName, Interop.Redemption.rdoStoreType.olStoreUnicode, string.Format(Language.GetText("RedemptionProvider", "backupof"), LocalFolder.Name));
+            Interop.Redemption.RDOPstStore PST = this._rdoSession.Stores.AddPSTStore(BackupInfo.PSTFileInfo.FullName, Interop.Redemption.rdoStoreType.olStoreUnicode, string.Format(Language.GetText("RedemptionProvider", "backupof"), LocalFolder.Name));
             try {
                 Interop.Redemption.IRDOFolder folder = this.GetFolder(PST, ((Interop.Redemption.RDOFolder2)LocalFolder).FolderPath);
                 BackupInfo.FolderName = LocalFolder.Name;
@@ -221,7 +221,7 @@ namespace JaldaRel.OutlookFoldersBackup {
                 // save all items
                 for (int i = 1; i <= items.Count; i++) {
                     // Items are 1-based in Redemption.
-                    Interop.Redemption.RDOMail localMail = (Interop.Redemption.RDOMail)items[i];
+                    Interop.Redemption.RDOMail localMail = items[i];
                     localMail.CopyTo(folder);
                     // The copy is taken to be the last item in the target folder. The mapping is
                     // only right if each CopyTo appends exactly one item at the end.
@@ -242,8 +242,8 @@ namespace JaldaRel.OutlookFoldersBackup {
                 BackupInfo.BackupCreationTime = DateTime.UtcNow;
                 BackupInfo.ItemsCount = folder.Items.Count;
                 // save settings item
-                Interop.Redemption.RDOFolder fINFO = (Interop.Redemption.RDOFolder)PST.RootFolder.Folders.Add("OFBInfo", System.Reflection.Missing.Value);
-                Interop.Redemption.RDOMail iINFO = (Interop.Redemption.RDOMail)fINFO.Items.Add();
+                Interop.Redemption.RDOFolder fINFO = PST.RootFolder.Folders.Add("OFBInfo", System.Reflection.Missing.Value);
+                Interop.Redemption.RDOMail iINFO = fINFO.Items.Add();
                 iINFO.Subject = "OFBInfoItem";
                 iINFO.Body = BackupInfo.Serialize();
                 iINFO.Save();
@@ -276,19 +276,19 @@ namespace JaldaRel.OutlookFoldersBackup {
             if (!File.Exists(BackupInfo.PSTFileInfo.FullName)) {
                 throw new FileNotFoundException("PST file not found", BackupInfo.PSTFileInfo.FullName);
             }
-            Interop.Redemption.RDOPstStore PST = (Interop.Redemption.RDOPstStore)this._rdoSession.Stores.AddPSTStore(BackupInfo.PSTFileInfo.FullName, System.Reflection.Missing.Value, System.Reflection.Missing.Value);
+            Interop.Redemption.RDOPstStore PST = this._rdoSession.Stores.AddPSTStore(BackupInfo.PSTFileInfo.FullName, System.Reflection.Missing.Value, System.Reflection.Missing.Value);
             try {
                 Interop.Redemption.RDOFolder remoteFolder = null;
                 try {
                     // The stored EntryID is preferred. If it cannot be resolved, the folder is
                     // found again by its saved path.
-                    remoteFolder = (Interop.Redemption.RDOFolder)PST.GetFolderFromID(BackupInfo.RemoteFolderID);
+                    remoteFolder = PST.GetFolderFromID(BackupInfo.RemoteFolderID);
                 } catch {
                     remoteFolder = (Interop.Redemption.RDOFolder)this.GetFolder(PST, BackupInfo.FolderPathInPST);
                 }
-                Interop.Redemption.RDOFolder deleted = (Interop.Redemption.RDOFolder)this._rdoSession.GetDefaultFolder(Interop.Redemption.rdoDefaultFolders.olFolderDeletedItems);
+                Interop.Redemption.RDOFolder deleted = this._rdoSession.GetDefaultFolder(Interop.Redemption.rdoDefaultFolders.olFolderDeletedItems);
                 Interop.Redemption.RDOItems items = LocalFolder.Items;
-                Interop.Redemption.MAPITable table = (Interop.Redemption.MAPITable)items.MAPITable;
+                Interop.Redemption.MAPITable table = items.MAPITable;
                 Interop.Redemption.ITableFilter filter = (Interop.Redemption.ITableFilter)table.Filter;
                 // The restriction stays on the items collection, so Count and the enumeration
                 // below only see items modified at or after BackupCreationTime.
@@ -300,9 +300,9 @@ namespace JaldaRel.OutlookFoldersBackup {
                 prop.lpProp = BackupInfo.BackupCreationTime;
                 filter.Restrict();
                 if (items.Count > 0) {
-                    object messages = items.Cast<Interop.Redemption.RDOMail>().Select(item => item.EntryID).ToArray();
+                    object entryIds = items.Cast<Interop.Redemption.RDOMail>().Select(item => item.EntryID).ToArray();
                     // move items to deleted
-                    items.MoveMultiple(messages, deleted);
+                    items.MoveMultiple(entryIds, deleted);
                 }
                 // copy missing items to original folder
                 string[] actualItems = LocalFolder.Items.Cast<Interop.Redemption.RDOMail>().Select(i => i.EntryID).ToArray();
@@ -331,7 +331,7 @@ namespace JaldaRel.OutlookFoldersBackup {
         /// Leaves the store attached and returns its EntryID. ClosePST(string) detaches it again.
         /// </summary>
         public string OpenPST(string PSTPath) {
-            Interop.Redemption.RDOPstStore pst = (Interop.Redemption.RDOPstStore)this._rdoSession.Stores.AddPSTStore(PSTPath, Interop.Redemption.rdoStoreType.olStoreUnicode, System.Type.Missing);
+            Interop.Redemption.RDOPstStore pst = this._rdoSession.Stores.AddPSTStore(PSTPath, Interop.Redemption.rdoStoreType.olStoreUnicode, System.Type.Missing);
             return pst.EntryID;
         }
 
@@ -344,9 +344,9 @@ namespace JaldaRel.OutlookFoldersBackup {
         /// stores that are not PST files, such as a mailbox, are passed over.
         /// </summary>
         public void ClosePST(FileInfo PSTFileInfo) {
-            foreach (Interop.Redemption.RDOPstStore item in this._rdoSession.Stores.OfType<Interop.Redemption.RDOPstStore>()) {
-                if (string.Compare(item.PstPath, PSTFileInfo.FullName, true, CultureInfo.InvariantCulture) == 0) {
-                    item.Remove();
+            foreach (Interop.Redemption.RDOPstStore pstStore in this._rdoSession.Stores.OfType<Interop.Redemption.RDOPstStore>()) {
+                if (string.Compare(pstStore.PstPath, PSTFileInfo.FullName, true, CultureInfo.InvariantCulture) == 0) {
+                    pstStore.Remove();
                     break;
                 }
             }
@@ -359,10 +359,10 @@ namespace JaldaRel.OutlookFoldersBackup {
         public FolderBackupInfo GetFolderBackupInfo(FileInfo PSTFile) {
             FolderBackupInfo info = null;
             try {
-                Interop.Redemption.RDOPstStore pst = (Interop.Redemption.RDOPstStore)this._rdoSession.Stores.AddPSTStore(PSTFile.FullName, System.Reflection.Missing.Value, System.Reflection.Missing.Value);
+                Interop.Redemption.RDOPstStore pst = this._rdoSession.Stores.AddPSTStore(PSTFile.FullName, System.Reflection.Missing.Value, System.Reflection.Missing.Value);
                 try {
-                    Interop.Redemption.RDOFolder fINFO = (Interop.Redemption.RDOFolder)pst.RootFolder.Folders["OFBInfo"];
-                    Interop.Redemption.RDOMail iINFO = (Interop.Redemption.RDOMail)fINFO.Items["OFBInfoItem"];
+                    Interop.Redemption.RDOFolder fINFO = pst.RootFolder.Folders["OFBInfo"];
+                    Interop.Redemption.RDOMail iINFO = fINFO.Items["OFBInfoItem"];
                     info = FolderBackupInfo.Deserialize(iINFO.Body);
                     info.PSTFileInfo = PSTFile;
                     ReleaseObject(iINFO);

@@ -180,8 +180,7 @@ namespace JaldaRel.OutlookFoldersBackup
             else
             {
                 var txt = String.Format(fmt, "").Replace("\"\" ", "");
-                var l = txt.Length;
-                if (l > 63)
+                if (txt.Length > 63)
                     return txt.Substring(0, 60) + "...";
                 else
                     return txt;
