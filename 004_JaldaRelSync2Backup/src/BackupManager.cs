@@ -50,8 +50,7 @@ namespace JaldaRel.Sync2.Backup
 
             try
             {
-                var obj = JsonConvert.DeserializeObject<FolderInfo>(value);
-                return obj.TotalChanges;
+                return JsonConvert.DeserializeObject<FolderInfo>(value).TotalChanges;
             }
             catch
             {
@@ -63,14 +62,14 @@ namespace JaldaRel.Sync2.Backup
 
         private void SetTotalChanges(string entryId, string storeId, uint totalChanges)
         {
-            var obj = new FolderInfo
+            var folderInfo = new FolderInfo
             {
                 EntryId = entryId,
                 StoreId = storeId,
                 TotalChanges = totalChanges
             };
 
-            string json = JsonConvert.SerializeObject(obj);
+            string json = JsonConvert.SerializeObject(folderInfo);
             this.storage.AddOrUpdate(GetKey(entryId, storeId), json);
         }
 

@@ -28,7 +28,6 @@ namespace JaldaRel.Sync2.Backup
         {
             get
             {
-                System.ComponentModel.TimeSpanConverter converter = new System.ComponentModel.TimeSpanConverter();
                 return (TimeSpan)base["TimeoutAfter"];
             }
         }
