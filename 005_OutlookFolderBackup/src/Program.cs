@@ -166,8 +166,8 @@ namespace OutlookFolderBackup
                                 }
                             case "RESTORE":
                                 {
-                                    string strFile = i + 1 < cmds.Length ? cmds[++i] : null;
-                                    objCmdProcessor.RestoreFolder(strFile, i + 1 < cmds.Length ? cmds[++i] : null);
+                                    string strFolder = i + 1 < cmds.Length ? cmds[++i] : null;
+                                    objCmdProcessor.RestoreFolder(strFolder, i + 1 < cmds.Length ? cmds[++i] : null);
                                     return;
                                 }
                             case "OPTIONS":
